@@ -1,0 +1,704 @@
+using Peach.Core.Auth;
+using Peach.Core;
+using Peach.Core.Helpers;
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Threading.Tasks;
+using HtmlAgilityPack;
+using OfficeOpenXml;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Abstractions;
+using Microsoft.AspNetCore.Mvc.ModelBinding;
+using Microsoft.AspNetCore.Mvc.Razor;
+using Microsoft.AspNetCore.Mvc.Rendering;
+using Microsoft.AspNetCore.Mvc.ViewEngines;
+using Microsoft.AspNetCore.Mvc.ViewFeatures;
+using Microsoft.AspNetCore.Routing;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Primitives;
+using Newtonsoft.Json;
+
+namespace Peach.Core.Controllers;
+
+[HasPermission(CorePermissions.ViewReports)]
+public class ReportsController : Controller
+{
+
+    public static List<PeachReporting.Core.Report> Reports = new List<PeachReporting.Core.Report>();
+
+    private readonly IWebHostEnvironment _webHostEnvironment;
+    private IRazorViewEngine _viewEngine;
+    private ITempDataProvider _tempDataProvider;
+    private readonly IConfiguration _configuration;
+    private IServiceProvider _serviceProvider;
+    private readonly IHttpContextAccessor httpContextAccessor;
+
+    public ReportsController(IWebHostEnvironment webHostEnvironment, IRazorViewEngine viewEngine, ITempDataProvider tempDataProvider, IConfiguration configuration, IServiceProvider serviceProvider, IHttpContextAccessor httpContextAccessor)
+    {
+        _webHostEnvironment = webHostEnvironment;
+        _viewEngine = viewEngine;
+        _tempDataProvider = tempDataProvider;
+        _configuration = configuration;
+        _serviceProvider = serviceProvider;
+        if (!Reports.Any())
+        {
+            Reports = new List<PeachReporting.Core.Report>();
+            // find and load report list from loaded assemblies as these wont be knwon at compile time
+            List<Type> tempReports = new List<Type>();
+
+            foreach (var item in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                try
+                {
+                    var report = item.GetTypes().Where(x => typeof(PeachReporting.Core.ReportData).IsAssignableFrom(x) && x.IsInterface == false && x.IsAbstract == false).ToList();
+                    if (report.Any())
+                    {
+                        tempReports.AddRange(report);
+                    }
+                }
+                catch (Exception ex)
+                {
+                }
+            }
+            var excludeManifestPath = _webHostEnvironment.ContentRootPath + "/ExcludedReports.txt";
+
+            // find if we have an exclusion file.
+            if (System.IO.File.Exists(excludeManifestPath))
+            {
+                var excluderep = System.IO.File.ReadAllLines(excludeManifestPath);
+                for (int i = 0; i < excluderep.Length; i++)
+                {
+                    var category = excluderep[i];
+                    var item = tempReports.FirstOrDefault(x => x.FullName == category);
+                    tempReports.Remove(item);
+                }
+            }
+
+            foreach (var item in tempReports)
+            {
+                var report = (PeachReporting.Core.ReportData)ActivatorUtilities.CreateInstance(_serviceProvider, item);
+                Reports.Add(new PeachReporting.Core.Report(report, item));
+                // Now we find the view from the NuGet Package
+
+                var viewname = report.ReportName + ".cshtml";
+
+                var vifilebody = report.GetType().Assembly.GetManifestResourceNames().FirstOrDefault(x => x.Contains(viewname));
+                if (vifilebody != null)
+                {
+                    var resourceStream = new System.IO.StreamReader(report.GetType().Assembly.GetManifestResourceStream(vifilebody)).ReadToEnd();
+                    System.IO.File.WriteAllText(_webHostEnvironment.ContentRootPath + "/Views/Reports/" + viewname, resourceStream);
+                }
+            }
+        }
+        this.httpContextAccessor = httpContextAccessor;
+    }
+    private ActionContext GetActionContext()
+    {
+        var context = new DefaultHttpContext { RequestServices = _serviceProvider };
+        return new ActionContext(context, new RouteData(), new ActionDescriptor());
+    }
+    protected string PartialViewToString(string partialViewName, object model = null)
+    {
+        var actionContext = GetActionContext();
+        var viewEngineResult = _viewEngine.FindView(actionContext, partialViewName, false);
+        return viewEngineResult.View.Path;
+    }
+    protected string? ViewToString(string viewName, object? model = null, bool isPdf = false)
+    {
+        ActionContext context = GetActionContext();
+        ViewEngineResult viewEngineResult = _viewEngine.FindView(context, viewName, isMainPage: true);
+
+        if (!viewEngineResult.Success)
+        {
+            throw new InvalidOperationException($"Couldn't find view '{viewName}'");
+        }
+
+        using (var stringWriter = new StringWriter())
+        {
+            var viewData = new ViewDataDictionary<dynamic>(new EmptyModelMetadataProvider(), new ModelStateDictionary())
+            {
+                Model = model
+            };
+
+            viewData["IsPdf"] = isPdf;
+
+            var viewContext = new ViewContext(
+                context,
+                viewEngineResult.View,
+                viewData,
+                new TempDataDictionary(
+                    context.HttpContext,
+                    _tempDataProvider),
+                stringWriter,
+                new HtmlHelperOptions());
+
+            viewEngineResult.View
+                .RenderAsync(viewContext)
+                .GetAwaiter()
+                .GetResult();
+
+            return stringWriter.ToString();
+        }
+    }
+
+    public ActionResult Index()
+    {
+        return View(AllowedReports().OrderBy(x => x.Title).Where(x => x.ShowInReportList).ToList());
+    }
+
+    private PeachReporting.Core.Report[] AllowedReports()
+    {
+        List<Type> tempReports = new List<Type>();
+
+        foreach (var item in AppDomain.CurrentDomain.GetAssemblies())
+        {
+            try
+            {
+                var report = item.GetTypes().Where(x => typeof(Peach.Reporting.Framework.Models.IReportAccessProvider).IsAssignableFrom(x) && x.IsInterface == false && x.IsAbstract == false).ToList();
+                if (report.Any())
+                {
+                    tempReports.AddRange(report);
+                }
+            }
+            catch (Exception ex)
+            {
+            }
+        }
+
+        var allowedReports = Reports.Where(HoldsRights).ToArray();
+
+        foreach (var item in tempReports)
+        {
+            var update = (Peach.Reporting.Framework.Models.IReportAccessProvider)ActivatorUtilities.CreateInstance(_serviceProvider, item);
+            allowedReports = update.Validate(allowedReports);
+        }
+
+        return allowedReports;
+    }
+
+    private bool HoldsRights(PeachReporting.Core.Report report)
+    {
+        if (report.Rights == null || report.Rights.Count == 0)
+        {
+            return true;
+        }
+        var required = report.Rights.Select(r => (r as Enum)?.GetDescription() ?? r?.ToString()).Where(r => !string.IsNullOrEmpty(r)).ToList();
+
+        if (required.Count == 0)
+        {
+            return true;
+        }
+        return User.HasClaim(c => c.Type == "Permission" && required.Contains(c.Value));
+    }
+
+    private class ReportAccessDeniedException : Exception
+    {
+        public ReportAccessDeniedException() { }
+    }
+
+    public override void OnActionExecuted(Microsoft.AspNetCore.Mvc.Filters.ActionExecutedContext context)
+    {
+        if (context.Exception is ReportAccessDeniedException)
+        {
+            context.ExceptionHandled = true;
+            context.Result = Forbid();
+        }
+        base.OnActionExecuted(context);
+    }
+
+    public ActionResult ViewReport(string report, string name)
+    {
+        httpContextAccessor.HttpContext.Session.SetString("ReportDataType", report);
+        // We need to setup the datasets
+        ViewBag.ReportName = name;
+        var modclass = GetReport(report);
+        ViewBag.Type = new PeachReporting.Core.ReportDataContainer { Data = modclass };
+
+        // Clear out any stored filter values
+        httpContextAccessor.HttpContext.Session.SetString("ReportFilters", JsonConvert.SerializeObject(new Dictionary<string, string>()));
+
+        return View();
+    }
+
+    private PeachReporting.Core.ReportData GetReport(string asemblyName)
+    {
+        var aseembly = Reports.FirstOrDefault(x => x.AssemblyName == asemblyName);
+        if (aseembly != null)
+        {
+            // lets just check they have rights to view it. Just because the urk is known, doesnt mean they should have access.
+            if (!AllowedReports().Any(x => x.AssemblyName == aseembly.AssemblyName))
+            {
+                throw new ReportAccessDeniedException();
+            }
+            var modclass = (PeachReporting.Core.ReportData)ActivatorUtilities.CreateInstance(_serviceProvider, aseembly.type);
+            return modclass;
+        }
+        return null;
+    }
+
+    [HttpGetAttribute]
+    public JsonResult GetDynamicData(string FieldName, string Value)
+    {
+        // Get the Filters from Session as they need to combine.
+        var Filters = new Dictionary<string, string>(); ;
+        Filters = JsonConvert.DeserializeObject<Dictionary<string, string>>(httpContextAccessor.HttpContext.Session.GetString("ReportFilters"));
+
+        Filters[FieldName] = Value;
+        httpContextAccessor.HttpContext.Session.SetString("ReportFilters", JsonConvert.SerializeObject(Filters));
+
+        var meassemblyName = HttpContext.Session.GetString("ReportDataType");
+        var modclass = GetReport(meassemblyName);
+
+        var properties = modclass.GetType().GetProperties();
+        foreach (var item in properties.ToArray())
+        {
+            if (Filters.ContainsKey(item.Name))
+            {
+                _ = set(item, ref modclass, new(Filters[item.Name].Split(',')));
+            }
+        }
+
+
+        var test = modclass.GetDynamicData(FieldName, Value);
+        return Json(test);
+    }
+
+    [HttpGetAttribute]
+    public ActionResult ReportHeader(PeachReporting.Core.ReportHeaderModel model)
+    {
+        return View(model);
+    }
+
+    [HttpGetAttribute]
+    public ActionResult GetCSV()
+    {
+        // Set the response headers for an Excel file
+        Response.Headers.Add("Content-type", "application/vnd.ms-excel");
+        var modclass = _processData(Request, out PeachReporting.Core.ReportData modclassTemp, out List<string> Filters);
+        var ReportInnerHtml = ViewToString("Reports/" + modclassTemp.ReportName, modclass, true);
+        // Parse the HTML using HtmlAgilityPack
+        var htmlDoc = new HtmlDocument();
+        htmlDoc.LoadHtml(ReportInnerHtml);
+
+        ExcelPackage.License.SetNonCommercialPersonal("Peach Reporting");
+        var ExcelReport = new ExcelPackage();
+
+        int startRow = 2;
+
+        // Create a worksheet and start adding elements to it
+        var Worksheet = ExcelReport.Workbook.Worksheets.Add("Page 1");
+        Worksheet.Cells[1, 1].Value = modclassTemp.ReportTitle;
+        using (ExcelRange r = Worksheet.Cells["A1:C1"]) { r.Merge = true; }
+        Worksheet.Cells[1, 1].Style.Font.Size = 16;
+        Worksheet.Cells[1, 7].Value = "Filters";
+        foreach (var item in Filters)
+        {
+            Worksheet.Cells[startRow, 7].Value = item;
+            startRow++;
+        }
+        for (int i = 1; i <= 7; i++)
+        {
+            Worksheet.Cells[startRow, i].Style.Border.Top.Style = OfficeOpenXml.Style.ExcelBorderStyle.Thin;
+        }
+
+        startRow++;
+        // Process tables
+        var tables = htmlDoc.DocumentNode.Descendants("table").ToList();
+        if (tables.Any())
+        {
+            foreach (var table in tables)
+            {
+                startRow++;
+                foreach (var tr in table.ChildNodes.Where(x => x.Name == "thead" || x.Name == "tbody" || x.Name == "tfoot").SelectMany(x => x.ChildNodes.Where(y => y.Name != "#text")))
+                {
+                    var headerCells = tr.ChildNodes.Where(x => x.Name != "#text").ToArray();
+                    int headeroffset = 0;
+                    // Assign values to cells
+                    for (int j = 0; j < headerCells.Length; j++)
+                    {
+                        var headerAtt = headerCells[j].Attributes["colspan"];
+                        if (headerAtt != null)
+                        {
+                            headeroffset = headeroffset + (int.Parse(headerAtt.Value) - 1);
+                        }
+                        var text = WebUtility.HtmlDecode(headerCells[j].InnerText).Replace("\r\n", "").Trim();
+                        Worksheet.Cells[startRow, 1 + j + headeroffset].Value = text;
+                        if (tr.ParentNode.Name == "thead" || tr.ParentNode.Name == "tfoot")
+                        {
+                            Worksheet.Cells[startRow, 1 + j + headeroffset].Style.Font.Bold = true;
+                            Worksheet.Cells[startRow, 1 + j + headeroffset].Style.Border.Top.Style = OfficeOpenXml.Style.ExcelBorderStyle.Thin;
+
+                        }
+                    }
+                    startRow++;
+                }
+            }
+        }
+        else
+        {
+            foreach (var item in htmlDoc.DocumentNode.Descendants().Where(y => y.NodeType == HtmlNodeType.Text && !String.IsNullOrWhiteSpace(y.InnerText)))
+            {
+                bool excludeParent = false;
+                var parent = item.ParentNode;
+                while (parent != null)
+                {
+                    if (parent.Name == "script" || parent.Name == "style")
+                    {
+                        excludeParent = true;
+                        break;
+                    }
+                    parent = parent.ParentNode;
+                }
+                if (!excludeParent)
+                {
+                    var text = WebUtility.HtmlDecode(item.InnerText).Trim();
+                    if (text.Length > 1)
+                    {
+                        Worksheet.Cells[startRow, 1].Value = text;
+                        startRow++;
+                    }
+                }
+            }
+        }
+        // Adjust the dimensions of the excel table
+        Worksheet.Cells[Worksheet.Dimension.Address].AutoFitColumns();
+
+
+        var ms = new MemoryStream();
+        ExcelReport.SaveAs(ms);
+        // Return Excel file.
+        return File(ms.ToArray(), "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", modclassTemp.ReportTitle.Replace(" ", "") + ".xlsx");
+    }
+
+    [HttpGetAttribute]
+    public async Task<ActionResult> HtmlReport(string ReportName)
+    {
+        dynamic modclass = _processData(Request, out PeachReporting.Core.ReportData modclasstemp, out List<string> Filters);
+        return PartialView(modclasstemp.ReportName, modclass);
+    }
+
+    [HttpGetAttribute]
+    public async Task<ActionResult> DisplayReport(string ReportName)
+    {
+        dynamic modclass = _processData(Request, out PeachReporting.Core.ReportData modclasstemp, out List<string> Filters);
+        PeachReporting.Core.ReportHeaderModel rho = new PeachReporting.Core.ReportHeaderModel
+        {
+            ReportName = modclasstemp.ReportTitle,
+            FilterData = JsonConvert.SerializeObject(Filters)
+        };
+        string paramsheader = "";
+        if (Request.Host.Port == null)
+        {
+            paramsheader = "--header-html \"" + Request.Scheme + "://127.0.0.1" + Url.Action("ReportHeader", rho) + "\"";
+        }
+        else
+        {
+            paramsheader = "--header-html \"" + Request.Scheme + "://127.0.0.1:" + Request.Host.Port + Url.Action("ReportHeader", rho) + "\"";
+        }
+
+        System.Console.WriteLine(paramsheader);
+        Response.Headers.Add("Content-Disposition", "inline; filename=report.pdf");
+        return View(modclasstemp.ReportName, modclass);
+    }
+
+    [HttpGetAttribute]
+    public async Task<string> PDFLink(string ReportName)
+    {
+        httpContextAccessor.HttpContext.Session.SetString("ReportDataType", ReportName);
+        dynamic modclass = _processData(Request, out PeachReporting.Core.ReportData modclassTemp, out List<string> Filters);
+        var modclass1 = modclassTemp;
+        var model = new PeachReporting.Core.ReportHeaderModel
+        {
+            ReportName = modclassTemp.ReportTitle,
+            FilterData = JsonConvert.SerializeObject(Filters.ToArray())
+        };
+        string? headerHtml = ViewToString("Reports/ReportHeader", model);
+
+        string footerHtml = $"<div style=\"font-size:10px; width:100%; text-align:center;\">" +
+                  $"Page <span class='pageNumber'></span> of <span class='totalPages'></span>" +
+                  $"</div>";
+
+        ViewData["IsPdf"] = true;
+        string? bodyHtml = ViewToString("Reports/" + modclass1.ReportName, modclass);
+
+        var pdfBytes = await RenderPdf(bodyHtml, headerHtml, footerHtml, modclass1._Orientation);
+
+        // Unique temp file path
+        var fileName = Guid.NewGuid().ToString() + ".pdf";
+        var path = "/" + fileName;
+        var saveLocation = _webHostEnvironment.WebRootPath + ReportViewHelper.ReportSaveLocation + path;
+
+        // Ensure folder exists
+        var directory = Path.GetDirectoryName(saveLocation);
+        if (!Directory.Exists(directory))
+        {
+            Directory.CreateDirectory(directory);
+        }
+
+        // Save to file
+        await System.IO.File.WriteAllBytesAsync(saveLocation, pdfBytes);
+
+        // Return relative path for use in temporal storage or linking externally
+        return ReportViewHelper.ReportSaveLocation + path;
+    }
+
+    public async Task<FileContentResult> PDFFile(string ReportName)
+    {
+        httpContextAccessor.HttpContext.Session.SetString("ReportDataType", ReportName);
+        dynamic? modclass;
+        modclass = _processData(Request, out PeachReporting.Core.ReportData modclasstemp, out List<string> Filters);
+        var modclass1 = modclasstemp;
+        var model = new PeachReporting.Core.ReportHeaderModel
+        {
+            ReportName = modclasstemp.ReportTitle,
+            FilterData = JsonConvert.SerializeObject(Filters.ToArray())
+        };
+        string? headerHtml = ViewToString("Reports/ReportHeader", model);
+
+        string footerHtml = $"<div style=\"font-size:10px; width:100%; text-align:center;\">" +
+                  $"Page <span class='pageNumber'></span> of <span class='totalPages'></span>" +
+                  $"</div>";
+
+        ViewData["IsPdf"] = true;
+        string? bodyHtml = ViewToString("Reports/" + modclass1.ReportName, modclass);
+
+        var pdfBytes = await RenderPdf(bodyHtml, headerHtml, footerHtml, modclass1._Orientation);
+
+
+        return File(pdfBytes, "application/pdf", modclass1.ReportTitle + ".pdf");
+    }
+
+    [HttpGetAttribute]
+    public async Task<ActionResult> ViewPDF(string reportName)
+    {
+        httpContextAccessor.HttpContext.Session.SetString("ReportDataType", reportName);
+        return await GetPDF();
+    }
+
+    [HttpGetAttribute]
+    public async Task<ActionResult> GetPDF()
+    {
+
+        dynamic modclass = _processData(Request, out PeachReporting.Core.ReportData modclassTemp, out List<string> Filters);
+
+        var modclass1 = modclassTemp;
+
+        var model = new PeachReporting.Core.ReportHeaderModel
+        {
+            ReportName = modclassTemp.ReportTitle,
+            FilterData = JsonConvert.SerializeObject(Filters.ToArray()),
+            CompanyId = UserAuthExtentions.CompanyID(this.User).ToString()
+        };
+        string? headerHtml = ViewToString("Reports/ReportHeader", model);
+
+        string footerHtml = $"<div style=\"font-size:10px; width:100%; text-align:center;\">" +
+                  $"Generated on: {DateTime.Now:yyyy-MM-dd HH:mm} | Page <span class='pageNumber'></span> of <span class='totalPages'></span>" +
+                  $"</div>";
+
+        ViewData["IsPdf"] = true;
+        string? bodyHtml = ViewToString("Reports/" + modclass1.ReportName, modclass, true);
+
+        var pdfBytes = await RenderPdf(bodyHtml, headerHtml, footerHtml, modclass1._Orientation);
+
+        return File(pdfBytes, "application/pdf");
+    }
+
+    private async Task<byte[]> RenderPdf(string bodyHtml, string headerHtml, string footerHtml, PeachReporting.Core.ReportOrientation orientation)
+    {
+        PuppeteerSharp.IBrowser? browser = null;
+        var chromepath = _configuration["chromepath"];
+
+        if (chromepath != null)
+        {
+            System.Console.WriteLine($"Connecting to existing Chrome instance at: {chromepath}");
+            browser = await PuppeteerSharp.Puppeteer.ConnectAsync(new PuppeteerSharp.ConnectOptions
+            {
+                BrowserWSEndpoint = chromepath
+            });
+        }
+        else
+        {
+            System.Console.WriteLine("No Chrome path configured. Launching new headless Chrome instance.");
+            await new PuppeteerSharp.BrowserFetcher().DownloadAsync();
+            browser = await PuppeteerSharp.Puppeteer.LaunchAsync(new PuppeteerSharp.LaunchOptions
+            {
+                Headless = true,
+                Args = new[] { "--no-sandbox", "--disable-setuid-sandbox" }
+            });
+        }
+        using (browser)
+        {
+
+
+            using var page = await browser.NewPageAsync();
+
+            await page.SetContentAsync(bodyHtml, new PuppeteerSharp.NavigationOptions
+            {
+                WaitUntil = [PuppeteerSharp.WaitUntilNavigation.Networkidle0]
+            });
+
+            return await page.PdfDataAsync(new PuppeteerSharp.PdfOptions
+            {
+                Format = PuppeteerSharp.Media.PaperFormat.A4,
+                PrintBackground = true,
+                Landscape = orientation == PeachReporting.Core.ReportOrientation.Landscape,
+                DisplayHeaderFooter = true,
+                HeaderTemplate = headerHtml,
+                FooterTemplate = footerHtml,
+                MarginOptions = new PuppeteerSharp.Media.MarginOptions
+                {
+                    Top = "120px",
+                    Bottom = "40px",
+                    Left = "10mm",
+                    Right = "10mm"
+                }
+            });
+        }
+    }
+
+    [HttpGetAttribute]
+    public ActionResult Loading()
+    {
+        return View();
+    }
+
+    private string set(PropertyInfo item, ref PeachReporting.Core.ReportData modclass, StringValues val)
+    {
+        if ((item.GetCustomAttributes(typeof(PeachReporting.Core.DropdownAttribute), false).OfType<PeachReporting.Core.DropdownAttribute>().FirstOrDefault() != null) && item.PropertyType.ToString().Contains("[]"))
+        {
+            var intArray = val.Select(s => (int)decimal.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+            item.SetValue(modclass, intArray);
+            var data1 = modclass.GetTextFromValue(item.Name);
+            if (!string.IsNullOrEmpty(data1))
+            {
+                return " : " + (data1);
+            }
+        }
+        else
+        {
+            if (item.PropertyType == typeof(DateTime))
+            {
+                item.SetValue(modclass, DateTime.Parse(val.FirstOrDefault()));
+                return " : " + ((DateTime)item.GetValue(modclass, null)).ToString("yyyy/MM/dd");
+            }
+            if ((item.PropertyType == typeof(int?)) || (item.PropertyType == typeof(int)) || (item.PropertyType == typeof(long)))
+            {
+                decimal test = decimal.Parse(val.FirstOrDefault(), CultureInfo.InvariantCulture);
+                item.SetValue(modclass, Convert.ChangeType(test, item.PropertyType == typeof(int?) ? typeof(int) : item.PropertyType));
+                if ((item.GetCustomAttributes(typeof(PeachReporting.Core.DropdownAttribute), false).OfType<PeachReporting.Core.DropdownAttribute>().FirstOrDefault() != null))
+                {
+                    return " : " + modclass.GetTextFromValue(item.Name);
+                }
+                else
+                {
+                    return " : " + item.GetValue(modclass, null)?.ToString();
+                }
+            }
+            if (item.PropertyType == typeof(string))
+            {
+                item.SetValue(modclass, val.FirstOrDefault());
+                if ((item.GetCustomAttributes(typeof(PeachReporting.Core.DropdownAttribute), false).OfType<PeachReporting.Core.DropdownAttribute>().FirstOrDefault() != null))
+                {
+                    return " : " + modclass.GetTextFromValue(item.Name);
+                }
+                else
+                {
+                    return " : " + item.GetValue(modclass, null)?.ToString();
+                }
+            }
+            if ((item.PropertyType == typeof(Guid)) || (item.PropertyType == typeof(Guid?)))
+            {
+                item.SetValue(modclass, Guid.Parse(val.FirstOrDefault()));
+                return " : " + item.GetValue(modclass, null)?.ToString();
+            }
+            if ((item.PropertyType == typeof(decimal)) || (item.PropertyType == typeof(decimal?)))
+            {
+                item.SetValue(modclass, decimal.Parse(val.FirstOrDefault(), CultureInfo.InvariantCulture));
+                return " : " + item.GetValue(modclass, null)?.ToString();
+            }
+            if ((item.PropertyType == typeof(double)) || (item.PropertyType == typeof(double?)))
+            {
+                item.SetValue(modclass, double.Parse(val.FirstOrDefault(), CultureInfo.InvariantCulture));
+                return " : " + item.GetValue(modclass, null)?.ToString();
+            }
+            if (item.PropertyType == typeof(bool))
+            {
+                item.SetValue(modclass, ((val.FirstOrDefault() == "on") ? true : false));
+            }
+            else
+            {
+                item.SetValue(modclass, val.FirstOrDefault());
+                return " : " + item.GetValue(modclass, null)?.ToString();
+            }
+        }
+        return "";
+    }
+
+
+    private dynamic _processData(HttpRequest Request, out PeachReporting.Core.ReportData modclass, out List<string> Filters)
+    {
+        var orderProperty = Request.Query["orderProperty"].FirstOrDefault();
+        var orderType = Request.Query["orderType"].FirstOrDefault();
+
+        var meassemblyName = httpContextAccessor.HttpContext.Session.GetString("ReportDataType");
+        modclass = GetReport(meassemblyName);
+
+        Filters = new List<string>();
+
+        var properties = modclass.GetType().GetProperties();
+        foreach (PropertyInfo item in properties.ToArray())
+        {
+            var fill = Request.Query[item.Name];
+            #nullable enable
+            var DisplayName = item.GetCustomAttributes(typeof(System.ComponentModel.DisplayNameAttribute), false).OfType<System.ComponentModel.DisplayNameAttribute>().FirstOrDefault()?.DisplayName;
+            #nullable disable
+            if ((fill.FirstOrDefault() != null) && (fill.FirstOrDefault() != "") && (fill.FirstOrDefault() != "0"))
+            {
+                if (fill.FirstOrDefault().Contains(','))
+                {
+                    fill = new(fill.FirstOrDefault().Split(','));
+                }
+
+                var item1 = set(item, ref modclass, fill);
+                if (!string.IsNullOrEmpty(DisplayName))
+                {
+                    Filters.Add(DisplayName + item1);
+                }
+            }
+        }
+
+        dynamic items = modclass.GetData();
+
+        var type = items.GetType();
+        IEnumerable<dynamic> itemAsEnum = items;
+        if ((orderProperty != null) && (orderProperty != "-1"))
+        {
+            // 1 = Asc , 2 = Desc
+            switch (orderType)
+            {
+                case "-1":
+                    break;
+                case "1":
+                    items = Test.SortList(itemAsEnum.ToList(), orderProperty);
+                    break;
+                case "2":
+                    items = Test.SortList(itemAsEnum.ToList(), orderProperty, false);
+                    break;
+            }
+        }
+
+        var type2 = type.GetGenericArguments()[0]; // Use this when its not a list we are getting back.
+        items = typeof(Enumerable).GetMethod("Cast").MakeGenericMethod(type2).Invoke(null, new object[] { items });
+        ViewData["ReportName"] = modclass.ReportName;
+        ViewData["IsPdf"] = true;
+        return items;
+    }
+}
