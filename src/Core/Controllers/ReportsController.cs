@@ -288,7 +288,6 @@ public class ReportsController : Controller
         var htmlDoc = new HtmlDocument();
         htmlDoc.LoadHtml(ReportInnerHtml);
 
-        ExcelPackage.License.SetNonCommercialPersonal("Peach Reporting");
         var ExcelReport = new ExcelPackage();
 
         int startRow = 2;
@@ -687,7 +686,7 @@ public class ReportsController : Controller
                 case "-1":
                     break;
                 case "1":
-                    items = Test.SortList(itemAsEnum.ToList(), orderProperty);
+                    items = Test.SortList(itemAsEnum.ToList(), orderProperty, true);
                     break;
                 case "2":
                     items = Test.SortList(itemAsEnum.ToList(), orderProperty, false);

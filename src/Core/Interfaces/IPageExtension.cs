@@ -16,3 +16,16 @@ namespace Peach.Core.Interfaces
         bool Details(JObject model);
     }
 }
+
+namespace Peach.Core.Interfaces
+{
+    /// <summary>
+    /// A part a plugin adds to a core page: the partial view it renders there, and the actions
+    /// (Create, Edit, Delete, Details) whose pages it joins.
+    /// </summary>
+    public interface IPageExtension
+    {
+        IEnumerable<string> Actions { get; }
+        string PartialViewName { get; }
+    }
+}

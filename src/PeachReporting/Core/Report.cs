@@ -18,3 +18,32 @@ public enum OrderableType
     Asc = 1,
     Desc = 2
 }
+
+/// <summary>
+/// One entry of the report list: the report's titles and rights, and the type that makes it.
+/// </summary>
+public class Report
+{
+    public Report(ReportData data, Type type)
+    {
+        this.type = type;
+        AssemblyName = type.FullName!;
+        Title = data.ReportTitle;
+        Name = data.ReportName;
+        Description = data.ReportDescription;
+        GroupName = data.GroupName;
+        ShowInReportList = data.ShowInReportList;
+        Rights = data.Rights;
+    }
+
+    public Type type { get; }
+    /// <summary>The key a report is asked for by: its type's full name.</summary>
+    public string AssemblyName { get; }
+    public string Title { get; }
+    public string Name { get; }
+    public string Description { get; }
+    public string GroupName { get; }
+    public bool ShowInReportList { get; }
+    /// <summary>Permission members (or keys); a user holding any of them may open the report.</summary>
+    public List<object> Rights { get; }
+}

@@ -10,8 +10,10 @@ using Microsoft.AspNetCore.Authorization;
 namespace Peach.Core.DataAccess.DatabaseContext
 {
     /// <summary>
-    /// Company maintenance screen controller.
+    /// Company maintenance screen controller. Routes go to Peach.Core.Controllers.CompanyController,
+    /// the fuller screen of the same name.
     /// </summary>
+    [NonController]
     [Authorize]
     [HasPermission(CorePermissions.ViewCompany)]
     public class CompanyController : Controller

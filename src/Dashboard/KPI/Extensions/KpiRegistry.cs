@@ -1,0 +1,22 @@
+using Microsoft.Extensions.DependencyInjection;
+using Peach.Core.Services;
+using Peach.Dashboard.KPI.Core;
+
+namespace Peach.Dashboard.KPI.Extensions;
+
+/// <summary>
+/// Every KPIData class of the loaded assemblies (plugins included), one instance each, keyed by
+/// full type name.
+/// </summary>
+public class KpiRegistry : IKpiRegistry
+{
+    public KpiRegistry(IServiceProvider services)
+    {
+        Kpis = AppDomain.CurrentDomain.GetAssemblies()
+            .SelectMany(a => { try { return a.GetTypes(); } catch { return Array.Empty<Type>(); } })
+            .Where(t => typeof(KPIData).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface)
+            .ToDictionary(t => t.FullName!, t => (KPIData)ActivatorUtilities.CreateInstance(services, t));
+    }
+
+    public IReadOnlyDictionary<string, KPIData> Kpis { get; }
+}

@@ -1,0 +1,107 @@
+using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.AspNetCore.Mvc.Razor;
+using Microsoft.AspNetCore.Razor.Hosting;
+using Peach.Core;
+using Peach.Core.Auth;
+using Peach.Core.Auth.Handlers;
+using Peach.Core.DatabaseContext;
+using Peach.Core.Hubs;
+using Peach.Core.Localization;
+using Peach.Core.Models.Auth;
+using Peach.Core.Services;
+using Peach.Dashboard.KPI.Extensions;
+using Peach.Dashboard.KPI.Hubs;
+
+[assembly: RazorCompiledItem(typeof(AspNetCoreGeneratedDocument.Views_Users_Details), "mvc.1.0.view", "/Views/Users/Details.cshtml")]
+
+var builder = WebApplication.CreateBuilder(args);
+// PluginController writes this file; LoadPlugins and PluginController read PluginSettings from it.
+builder.Configuration.AddJsonFile("appsettings.Plugins.json", optional: true, reloadOnChange: true);
+
+var localization = builder.Configuration.GetSection(PeachLocalizationOptions.SectionName).Get<PeachLocalizationOptions>() ?? new PeachLocalizationOptions();
+builder.Services.AddLocalization();
+if (localization.Enabled)
+{
+    builder.Services.Configure<RequestLocalizationOptions>(options => PeachLocalization.Configure(options, localization));
+}
+
+var mvc = builder.Services.AddControllersWithViews()
+    .AddDataAnnotationsLocalization(options => options.DataAnnotationLocalizerProvider = (_, factory) => factory.Create(typeof(PeachText)));
+Startup.LoadPlugins(mvc, builder.Configuration);
+
+builder.Services.AddSession();
+builder.Services.AddHttpContextAccessor();
+builder.Services.AddSignalR();
+
+builder.Services.AddSingleton<IPeachCoreDBContext, PeachCoreDBContext>();
+SystemEnrollmentService.RegisterForDeployent(PeachCoreDBContext.ConnectionName, typeof(PeachCoreDBContext));
+builder.Services.AddScoped<SystemEnrollmentService>();
+builder.Services.AddScoped<ILoggerService, LoggerService>();
+builder.Services.AddSingleton<PermissionDiscoveryService>();
+builder.Services.AddSingleton<PermissionService>();
+builder.Services.AddSingleton<IClaimsTransformation>(sp => sp.GetRequiredService<PermissionService>());
+builder.Services.AddSingleton<IAuthorizationPolicyProvider, PermissionPolicyProvider>();
+builder.Services.AddSingleton<IAuthorizationHandler, PermissionAuthorizationHandler>();
+builder.Services.AddScoped<PageExtensionService>();
+builder.Services.AddScoped<NavMenuManager>();
+builder.Services.AddSingleton<IKpiRegistry, KpiRegistry>();
+
+builder.Services.AddIdentity<ApplicationUser, IdentityRole>()
+    .AddUserStore<CustomUserStore>()
+    .AddRoleStore<CustomRoleStore>()
+    .AddSignInManager<AppSignInManager>()
+    .AddClaimsPrincipalFactory<AppClaimsPrincipalFactory>()
+    .AddDefaultTokenProviders();
+builder.Services.AddScoped<ISecurityStampValidator, PeachSecurityStampValidator>();
+
+var app = builder.Build();
+
+if (!app.Environment.IsDevelopment())
+{
+    app.UseExceptionHandler("/Home/Error");
+}
+if (localization.Enabled && localization.UrlPrefix)
+{
+    var prefixes = UrlLanguage.PrefixLanguages(localization);
+    app.Use((context, next) =>
+    {
+        var language = UrlLanguage.Strip(context.Request, prefixes);
+        if (language != null)
+        {
+            context.Items[UrlLanguage.ItemKey] = language;
+        }
+        return next(context);
+    });
+}
+app.UseStaticFiles();
+app.UseRouting();
+app.UseSession();
+app.UseAuthentication();
+if (localization.Enabled)
+{
+    app.UseRequestLocalization();
+}
+// Until the schema is deployed and a user exists, every request goes to the install screen.
+app.Use(async (context, next) =>
+{
+    if (!context.Request.Path.StartsWithSegments("/Install")
+        && !context.RequestServices.GetRequiredService<SystemEnrollmentService>().IsSystemInstalled())
+    {
+        context.Response.Redirect(context.Request.PathBase + "/Install");
+        return;
+    }
+    await next(context);
+});
+app.UseAuthorization();
+app.UseMiddleware<StrongCredentialMiddleware>();
+
+app.MapControllerRoute("areas", "{area:exists}/{controller=Home}/{action=Index}/{id?}");
+app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
+app.MapHub<NotificationHub>("/hubs/notifications");
+app.MapHub<DashboardHub>("/hubs/dashboard");
+
+app.Run();
+
+public partial class Program { }

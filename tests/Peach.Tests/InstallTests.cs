@@ -1,0 +1,78 @@
+using System.Net;
+using Microsoft.Extensions.DependencyInjection;
+using Peach.Core.Services;
+
+namespace Peach.Tests;
+
+public class InstallTests : IAsyncLifetime
+{
+    private readonly PeachFactory _factory = new();
+
+    public Task InitializeAsync() => Task.CompletedTask;
+    public async Task DisposeAsync() => await _factory.DisposeAsync();
+
+    [Fact]
+    public async Task FirstRequestOnAFreshDatabaseLandsOnTheInstallScreen()
+    {
+        var client = _factory.NewClient();
+
+        var response = await client.GetAsync("/Company");
+
+        Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
+        Assert.Equal("/Install", response.Headers.Location!.OriginalString);
+        Assert.Contains("name=\"CompanyName\"", await client.GetStringAsync("/Install"));
+    }
+
+    [Fact]
+    public async Task SetupCreatesTheCompanyItsSiteAndTheAdministratorThenInstallCloses()
+    {
+        var client = _factory.NewClient();
+
+        var response = await _factory.InstallAsync(client);
+
+        Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
+        var context = _factory.Context;
+        var company = Assert.Single(context.Companies);
+        Assert.Equal("Acme", company.Name);
+        var province = Assert.Single(context.Provinces);
+        Assert.Equal(("Default Province", company.ID), (province.Name, province.CompanyID));
+        var region = Assert.Single(context.Regions);
+        Assert.Equal(("Default Region", province.ID), (region.Name, region.ProvinceID));
+        var site = Assert.Single(context.Sites);
+        Assert.Equal(("Head Office", region.ID, company.ID), (site.Name, site.RegionID, site.CompanyID));
+        var adminType = Assert.Single(context.UserTypes);
+        Assert.Equal("Administrator", adminType.Name);
+        var expectedKeys = _factory.Services.GetRequiredService<PermissionDiscoveryService>().GetAllPermissions()
+            .Where(p => p.Warning == null).Select(p => p.Key).OrderBy(k => k);
+        Assert.Equal(expectedKeys, System.Text.Json.JsonSerializer.Deserialize<List<string>>(adminType.AccessRight)!.OrderBy(k => k));
+        var admin = Assert.Single(context.Users);
+        Assert.Equal((PeachFactory.AdminEmail, adminType.ID, company.ID, site.ID), (admin.EmailAddress, admin.UserTypeID, admin.CompanyID, admin.DefaultSiteID));
+        var link = Assert.Single(context.UserSiteLinks);
+        Assert.Equal((admin.ID, site.ID, true), (link.UserID, link.SiteID, link.Active));
+
+        var next = await client.GetAsync("/Company");
+        Assert.NotEqual("/Install", next.Headers.Location?.AbsolutePath);
+        Assert.Equal(HttpStatusCode.Redirect, (await client.GetAsync("/Install")).StatusCode);
+    }
+
+    [Theory]
+    [InlineData("", "Str0ng!Pass", "Validation.Required")]
+    [InlineData("Acme", "weak", "Passwords must be at least")]
+    public async Task AnEmptyFieldOrAWeakPasswordIsShownOnTheFormAndNothingIsWritten(string companyName, string password, string message)
+    {
+        var client = _factory.NewClient();
+
+        var response = await PeachFactory.PostFormAsync(client, "/Install", new()
+        {
+            ["CompanyName"] = companyName,
+            ["PhoneNumber"] = "0123456789",
+            ["AdminEmail"] = PeachFactory.AdminEmail,
+            ["Password"] = password,
+        });
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Contains(message, await response.Content.ReadAsStringAsync());
+        Assert.Empty(_factory.Context.Companies);
+        Assert.Empty(_factory.Context.Users);
+    }
+}

@@ -1,0 +1,81 @@
+using System.Net;
+using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using Peach.Core.DatabaseContext;
+using Peach.Core.Services;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Peach.Tests;
+
+/// <summary>
+/// The real program on a fresh SQLite file (the SQL Server stand-in). The enrollment check caches
+/// its answer in static state and a schema.crc file, so both are reset for each new database.
+/// </summary>
+public class PeachFactory : WebApplicationFactory<Program>
+{
+    public const string AdminEmail = "admin@acme.test";
+    public const string AdminPassword = "Str0ng!Pass";
+
+    public string DatabaseFile { get; } = Path.Combine(Path.GetTempPath(), $"peach-test-{Guid.NewGuid():N}.db");
+
+    public PeachFactory()
+    {
+        SystemEnrollmentService.IsSystemReadyCached = false;
+        File.Delete("schema.crc");
+    }
+
+    protected virtual Dictionary<string, string?> Settings => new();
+
+    protected override void ConfigureWebHost(IWebHostBuilder builder)
+    {
+        builder.UseSetting("ConnectionStrings:PeachCore", $"Data Source={DatabaseFile}");
+        foreach (var (key, value) in Settings) builder.UseSetting(key, value);
+    }
+
+    public IPeachCoreDBContext Context => Services.GetRequiredService<IPeachCoreDBContext>();
+
+    public HttpClient NewClient() => CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+
+    /// <summary>GETs the form page, then posts the fields with the page's antiforgery token.</summary>
+    public static async Task<HttpResponseMessage> PostFormAsync(HttpClient client, string formUrl, Dictionary<string, string> fields, string? postUrl = null)
+    {
+        var page = await client.GetStringAsync(formUrl);
+        var token = Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+        fields = new Dictionary<string, string>(fields) { ["__RequestVerificationToken"] = token };
+        return await client.PostAsync(postUrl ?? formUrl, new FormUrlEncodedContent(fields));
+    }
+
+    public async Task<HttpResponseMessage> InstallAsync(HttpClient client, string password = AdminPassword) =>
+        await PostFormAsync(client, "/Install", new()
+        {
+            ["CompanyName"] = "Acme",
+            ["PhoneNumber"] = "0123456789",
+            ["AdminEmail"] = AdminEmail,
+            ["Password"] = password,
+        });
+
+    public async Task<HttpResponseMessage> SignInAsync(HttpClient client, string email = AdminEmail, string password = AdminPassword) =>
+        await PostFormAsync(client, "/Account/Login", new() { ["Email"] = email, ["Password"] = password });
+
+    /// <summary>A client signed in as the administrator of a freshly installed system.</summary>
+    public async Task<HttpClient> AdminClientAsync()
+    {
+        var client = NewClient();
+        if (!Context.Users.Any())
+        {
+            Assert.Equal(HttpStatusCode.Redirect, (await InstallAsync(client)).StatusCode);
+        }
+        Assert.Equal(HttpStatusCode.Redirect, (await SignInAsync(client)).StatusCode);
+        return client;
+    }
+
+    public override async ValueTask DisposeAsync()
+    {
+        await base.DisposeAsync();
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        File.Delete(DatabaseFile);
+    }
+}
