@@ -3,11 +3,13 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc.Razor;
 using Microsoft.AspNetCore.Razor.Hosting;
+using Microsoft.Extensions.FileProviders;
 using Peach.Core;
 using Peach.Core.Auth;
 using Peach.Core.Auth.Handlers;
 using Peach.Core.DatabaseContext;
 using Peach.Core.Hubs;
+using Peach.Core.Interfaces;
 using Peach.Core.Localization;
 using Peach.Core.Models.Auth;
 using Peach.Core.Services;
@@ -46,6 +48,7 @@ builder.Services.AddSingleton<IAuthorizationPolicyProvider, PermissionPolicyProv
 builder.Services.AddSingleton<IAuthorizationHandler, PermissionAuthorizationHandler>();
 builder.Services.AddScoped<PageExtensionService>();
 builder.Services.AddScoped<NavMenuManager>();
+builder.Services.AddScoped<IMenuProvider, CoreMenuProvider>();
 builder.Services.AddSingleton<IKpiRegistry, KpiRegistry>();
 
 builder.Services.AddIdentity<ApplicationUser, IdentityRole>()
@@ -76,6 +79,11 @@ if (localization.Enabled && localization.UrlPrefix)
     });
 }
 app.UseStaticFiles();
+app.UseStaticFiles(new StaticFileOptions
+{
+    FileProvider = new PhysicalFileProvider(Path.Combine(app.Environment.ContentRootPath, "node_modules")),
+    RequestPath = "/lib",
+});
 app.UseRouting();
 app.UseSession();
 app.UseAuthentication();

@@ -56,7 +56,7 @@ public class InstallTests : IAsyncLifetime
     }
 
     [Theory]
-    [InlineData("", "Str0ng!Pass", "Validation.Required")]
+    [InlineData("", "Str0ng!Pass", "Company name is required.")]
     [InlineData("Acme", "weak", "Passwords must be at least")]
     public async Task AnEmptyFieldOrAWeakPasswordIsShownOnTheFormAndNothingIsWritten(string companyName, string password, string message)
     {
