@@ -64,6 +64,8 @@ public class PeachFactory : WebApplicationFactory<Program>
     public async Task<HttpClient> AdminClientAsync()
     {
         var client = NewClient();
+        // The first request deploys the schema.
+        await client.GetAsync("/");
         if (!Context.Users.Any())
         {
             Assert.Equal(HttpStatusCode.Redirect, (await InstallAsync(client)).StatusCode);

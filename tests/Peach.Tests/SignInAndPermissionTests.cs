@@ -135,3 +135,23 @@ public class UrlLanguageTests : IAsyncLifetime
         Assert.Contains("<html lang=\"en\">", plain);
     }
 }
+
+public class UserManagementTests : IAsyncLifetime
+{
+    private readonly PeachFactory _factory = new();
+
+    public Task InitializeAsync() => Task.CompletedTask;
+    public async Task DisposeAsync() => await _factory.DisposeAsync();
+
+    [Fact]
+    public async Task ThePermissionStatusScreenOpensWithItsUserFilter()
+    {
+        var client = await _factory.AdminClientAsync();
+
+        var page = await client.GetStringAsync("/UserManagement/UMKPermissionStatus");
+
+        var admin = Assert.Single(_factory.Context.Users);
+        Assert.Contains($"<option value=\"{admin.ID}\">{PeachFactory.AdminEmail}</option>", page);
+        Assert.Contains("<title>", page);
+    }
+}

@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
 using Peach.Core.DatabaseContext;
@@ -9,6 +10,7 @@ namespace Peach.Core.Common;
 /// <summary>
 /// Base of the user-management screens: data handlers over the signed-in user's company.
 /// </summary>
+[Authorize]
 public abstract class BaseController : Controller
 {
     /// <summary>The users of the signed-in user's company.</summary>
