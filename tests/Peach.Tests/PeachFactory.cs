@@ -42,11 +42,13 @@ public class PeachFactory : WebApplicationFactory<Program>
     /// <summary>GETs the form page, then posts the fields with the page's antiforgery token.</summary>
     public static async Task<HttpResponseMessage> PostFormAsync(HttpClient client, string formUrl, Dictionary<string, string> fields, string? postUrl = null)
     {
-        var page = await client.GetStringAsync(formUrl);
-        var token = Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
-        fields = new Dictionary<string, string>(fields) { ["__RequestVerificationToken"] = token };
+        fields = new Dictionary<string, string>(fields) { ["__RequestVerificationToken"] = await TokenAsync(client, formUrl) };
         return await client.PostAsync(postUrl ?? formUrl, new FormUrlEncodedContent(fields));
     }
+
+    /// <summary>The antiforgery token of the form on a page.</summary>
+    public static async Task<string> TokenAsync(HttpClient client, string url) =>
+        Regex.Match(await client.GetStringAsync(url), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
 
     public async Task<HttpResponseMessage> InstallAsync(HttpClient client, string password = AdminPassword) =>
         await PostFormAsync(client, "/Install", new()
