@@ -50,6 +50,7 @@ builder.Services.AddScoped<PageExtensionService>();
 builder.Services.AddScoped<NavMenuManager>();
 builder.Services.AddScoped<IMenuProvider, CoreMenuProvider>();
 builder.Services.AddSingleton<IKpiRegistry, KpiRegistry>();
+builder.Services.AddScoped<IViewRenderService, ViewRenderService>();
 
 builder.Services.AddIdentity<ApplicationUser, IdentityRole>()
     .AddUserStore<CustomUserStore>()

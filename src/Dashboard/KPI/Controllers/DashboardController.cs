@@ -37,7 +37,7 @@ public class DashboardController(IKpiRegistry registry, IHubContext<DashboardHub
 
     private static bool IsAllowedFor(KPIData kpi, ClaimsPrincipal user)
     {
-        int userType = Convert.ToInt32(user.FindFirst("UserType")?.Value ?? "0");
+        int userType = Convert.ToInt32(user.FindFirst("UserTypeId")?.Value ?? "0");
         return kpi.AllowedUserRoles.Count == 0 ||
                kpi.AllowedUserRoles.Contains(0) ||
                kpi.AllowedUserRoles.Contains(userType);
@@ -113,7 +113,7 @@ public class DashboardController(IKpiRegistry registry, IHubContext<DashboardHub
     //To return the KPI's on the Dashboard Settings Tab
     public ActionResult GetKPIModal()
     {
-        int userType = Convert.ToInt32(User.FindFirst("UserType")?.Value ?? "0");
+        int userType = Convert.ToInt32(User.FindFirst("UserTypeId")?.Value ?? "0");
         var list = _registry.Kpis.Values
             .Where(x =>
                 x.AllowedUserRoles.Count == 0 ||

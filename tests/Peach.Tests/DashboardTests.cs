@@ -1,0 +1,98 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Text.Json;
+using Microsoft.AspNetCore.Http.Connections;
+using Microsoft.AspNetCore.SignalR;
+using Microsoft.AspNetCore.SignalR.Client;
+using Microsoft.Extensions.DependencyInjection;
+using Peach.Dashboard.KPI.Core;
+using Peach.Dashboard.KPI.Hubs;
+
+namespace Peach.Tests;
+
+/// <summary>A banner widget whose one tile shows its Region setting.</summary>
+public class RegionBannerKpi : KPIData
+{
+    public RegionBannerKpi()
+    {
+        KpiType = KpiTypes.Banner;
+        Title = "Region banner";
+    }
+
+    public string Region { get; set; } = "All";
+
+    public override object GetData() => new[] { KeyValuePair.Create("Region", Region) };
+}
+
+/// <summary>A widget for a user type no test user has.</summary>
+public class RestrictedKpi : KPIData
+{
+    public RestrictedKpi()
+    {
+        KpiType = KpiTypes.Banner;
+        AllowedUserRoles = new List<int> { 999 };
+    }
+
+    public override object GetData() => Array.Empty<KeyValuePair<string, string>>();
+}
+
+public class DashboardTests : IAsyncLifetime
+{
+    private const string BannerId = "Peach_Tests_RegionBannerKpi";
+    private const string RestrictedId = "Peach_Tests_RestrictedKpi";
+
+    private readonly PeachFactory _factory = new();
+    private HttpClient _client = null!;
+
+    public async Task InitializeAsync() => _client = await _factory.AdminClientAsync();
+    public async Task DisposeAsync() => await _factory.DisposeAsync();
+
+    [Fact]
+    public async Task TheSettingsListAndTheWidgetsHoldOnlyWhatTheUsersTypeMaySee()
+    {
+        Assert.Equal(HttpStatusCode.OK, (await _client.GetAsync("/Dashboard")).StatusCode);
+        var list = await _client.GetStringAsync("/Dashboard/GetKPIModal");
+        Assert.Contains($"data-kpi-id=\"{BannerId}\"", list);
+        Assert.DoesNotContain(RestrictedId, list);
+
+        var batch = await _client.PostAsJsonAsync("/Dashboard/GetBatchKPIViews?Region=South", new[]
+        {
+            new { id = $"{BannerId}--1", query = new Dictionary<string, string> { ["Region"] = "North" } },
+            new { id = $"{BannerId}--2", query = new Dictionary<string, string>() },
+            new { id = $"{RestrictedId}--1", query = new Dictionary<string, string>() },
+        });
+        var views = JsonSerializer.Deserialize<Dictionary<string, string>>(await batch.Content.ReadAsStringAsync())!;
+
+        Assert.Equal(new[] { $"{BannerId}--1", $"{BannerId}--2" }, views.Keys.Order());
+        Assert.Contains(">North</div>", views[$"{BannerId}--1"]);
+        Assert.Contains(">South</div>", views[$"{BannerId}--2"]);
+        Assert.Equal("[{\"key\":\"Region\",\"value\":\"West\"}]", await _client.GetStringAsync($"/Dashboard/GetConfig/{BannerId}?Region=West"));
+        Assert.Equal(HttpStatusCode.NotFound, (await _client.GetAsync("/Dashboard/GetKPIView/Peach_Tests_Nothing")).StatusCode);
+        Assert.StartsWith("/Account/AccessDenied", (await _client.GetAsync($"/Dashboard/GetKPIView/{RestrictedId}")).Headers.Location!.PathAndQuery);
+    }
+
+    [Fact]
+    public async Task APushToTheCompanyGroupReachesAConnectedDashboard()
+    {
+        var cookies = string.Join("; ", (await _factory.SignInResponseCookiesAsync()));
+        var hub = new HubConnectionBuilder()
+            .WithUrl(new Uri(_factory.Server.BaseAddress, "hubs/dashboard"), o =>
+            {
+                o.Transports = HttpTransportType.LongPolling;
+                o.HttpMessageHandlerFactory = _ => _factory.Server.CreateHandler();
+                o.Headers["Cookie"] = cookies;
+            })
+            .Build();
+        var received = new TaskCompletionSource<List<KeyValuePair<string, string>>>();
+        hub.On<List<KeyValuePair<string, string>>>(DashboardPush.KpiValueEvent, values => received.TrySetResult(values));
+        await hub.StartAsync();
+
+        var hubContext = _factory.Services.GetRequiredService<IHubContext<DashboardHub>>();
+        await hubContext.CompanySite(1, 2).UpdateKpiValuesAsync(new[] { KeyValuePair.Create("Region", "Other site") });
+        await hubContext.Company(1).UpdateKpiValuesAsync(new[] { KeyValuePair.Create("Region", "East") });
+
+        var values = await received.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal("East", Assert.Single(values).Value);
+        await hub.DisposeAsync();
+    }
+}
