@@ -27,7 +27,7 @@ public class Report
     public Report(ReportData data, Type type)
     {
         this.type = type;
-        AssemblyName = type.FullName!;
+        AssemblyName = data.ReportName;
         Title = data.ReportTitle;
         Name = data.ReportName;
         Description = data.ReportDescription;
@@ -37,7 +37,10 @@ public class Report
     }
 
     public Type type { get; }
-    /// <summary>The key a report is asked for by: its type's full name.</summary>
+    /// <summary>
+    /// The key a report is asked for by: its ReportName, which a ReportName query value (PDFLink,
+    /// PDFFile, ViewPDF) also sets on the report, so both must agree.
+    /// </summary>
     public string AssemblyName { get; }
     public string Title { get; }
     public string Name { get; }
