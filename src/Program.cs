@@ -1,7 +1,7 @@
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Identity;
-using Microsoft.AspNetCore.Mvc.Razor;
+using Microsoft.AspNetCore.Mvc.ApplicationParts;
 using Microsoft.AspNetCore.Razor.Hosting;
 using Microsoft.Extensions.FileProviders;
 using Peach.Core;
@@ -13,6 +13,7 @@ using Peach.Core.Interfaces;
 using Peach.Core.Localization;
 using Peach.Core.Models.Auth;
 using Peach.Core.Services;
+using Peach.Core.Shared.Interfaces;
 using Peach.Dashboard.KPI.Extensions;
 using Peach.Dashboard.KPI.Hubs;
 
@@ -48,7 +49,6 @@ builder.Services.AddSingleton<IAuthorizationPolicyProvider, PermissionPolicyProv
 builder.Services.AddSingleton<IAuthorizationHandler, PermissionAuthorizationHandler>();
 builder.Services.AddScoped<PageExtensionService>();
 builder.Services.AddScoped<NavMenuManager>();
-builder.Services.AddScoped<IMenuProvider, CoreMenuProvider>();
 builder.Services.AddSingleton<IKpiRegistry, KpiRegistry>();
 builder.Services.AddScoped<IViewRenderService, ViewRenderService>();
 
@@ -59,6 +59,23 @@ builder.Services.AddIdentity<ApplicationUser, IdentityRole>()
     .AddClaimsPrincipalFactory<AppClaimsPrincipalFactory>()
     .AddDefaultTokenProviders();
 builder.Services.AddScoped<ISecurityStampValidator, PeachSecurityStampValidator>();
+
+// The extension points that resolve through DI, from every application part: the portal and its
+// active plugins. (KPIs, reports, report access providers and permissions are found by scanning.)
+var authentication = builder.Services.AddAuthentication();
+foreach (var type in mvc.PartManager.ApplicationParts.OfType<AssemblyPart>().SelectMany(p => p.Types).Where(t => t.IsClass && !t.IsAbstract))
+{
+    if (typeof(IMenuProvider).IsAssignableFrom(type)) builder.Services.AddScoped(typeof(IMenuProvider), type);
+    if (typeof(IClaimsAdditionProvider).IsAssignableFrom(type)) builder.Services.AddScoped(typeof(IClaimsAdditionProvider), type);
+    foreach (var extension in type.GetInterfaces().Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IPageExtension<>)))
+    {
+        builder.Services.AddScoped(extension, type);
+    }
+    if (typeof(IAuthPlugin).IsAssignableFrom(type))
+    {
+        ((IAuthPlugin)Activator.CreateInstance(type)!).Configure(authentication, builder.Services.BuildServiceProvider());
+    }
+}
 
 var app = builder.Build();
 

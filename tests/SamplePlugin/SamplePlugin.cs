@@ -1,0 +1,33 @@
+using System.Security.Claims;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc;
+using Peach.Core.Interfaces;
+using Peach.Core.Models.Navigation;
+using Peach.Core.Shared;
+using Peach.Dashboard.KPI.Core;
+
+namespace SamplePlugin;
+
+public class Plugin : IPlugin
+{
+    public string Name => "Sample plugin";
+}
+
+[Authorize]
+public class SampleController : Controller
+{
+    public IActionResult Index() => Content("Hello from the sample plugin");
+}
+
+public class SampleMenuProvider : IMenuProvider
+{
+    public Task<List<MenuItem>> GetMenuItemsAsync(ClaimsPrincipal user) =>
+        Task.FromResult(new List<MenuItem> { new() { Title = "Sample", Url = "~/Sample", Icon = "fa-star", Order = 100 } });
+}
+
+public class SampleKpi : KPIData
+{
+    public SampleKpi() => KpiType = KpiTypes.Banner;
+
+    public override object GetData() => new[] { KeyValuePair.Create("Sample", "42") };
+}
