@@ -15,6 +15,8 @@ public class KpiRegistry : IKpiRegistry
         Kpis = AppDomain.CurrentDomain.GetAssemblies()
             .SelectMany(a => { try { return a.GetTypes(); } catch { return Array.Empty<Type>(); } })
             .Where(t => typeof(KPIData).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface)
+            // A plugin loaded again into a new load context is the same KPI.
+            .DistinctBy(t => t.FullName)
             .ToDictionary(t => t.FullName!, t => (KPIData)ActivatorUtilities.CreateInstance(services, t));
     }
 
