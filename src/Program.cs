@@ -13,6 +13,7 @@ using Peach.Core.Interfaces;
 using Peach.Core.Localization;
 using Peach.Core.Models.Auth;
 using Peach.Core.Services;
+using Peach.Core.Services.Notifications;
 using Peach.Core.Shared.Interfaces;
 using Peach.Dashboard.KPI.Extensions;
 using Peach.Dashboard.KPI.Hubs;
@@ -51,6 +52,13 @@ builder.Services.AddScoped<PageExtensionService>();
 builder.Services.AddScoped<NavMenuManager>();
 builder.Services.AddSingleton<IKpiRegistry, KpiRegistry>();
 builder.Services.AddScoped<IViewRenderService, ViewRenderService>();
+builder.Services.Configure<WebPushOptions>(builder.Configuration.GetSection(WebPushOptions.SectionName));
+builder.Services.AddHttpClient<IWebPushSender, WebPushSender>();
+builder.Services.AddScoped<NotificationPreferenceService>();
+builder.Services.AddScoped<INotificationService, NotificationService>();
+builder.Services.AddScoped<INotificationChannel, SignalRNotificationChannel>();
+builder.Services.AddScoped<INotificationChannel, BrowserPushNotificationChannel>();
+builder.Services.AddScoped<INotificationChannel, InstalledAppPushNotificationChannel>();
 
 builder.Services.AddIdentity<ApplicationUser, IdentityRole>()
     .AddUserStore<CustomUserStore>()
