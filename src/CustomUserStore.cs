@@ -20,7 +20,8 @@ public class CustomUserStore :
     IUserEmailStore<ApplicationUser>,
     IUserSecurityStampStore<ApplicationUser>,
     IUserPhoneNumberStore<ApplicationUser>,
-    IUserTwoFactorStore<ApplicationUser>
+    IUserTwoFactorStore<ApplicationUser>,
+    IUserLoginStore<ApplicationUser>
 {
     private readonly IPeachCoreDBContext _context;
 
@@ -216,6 +217,43 @@ public class CustomUserStore :
 
     /// <inheritdoc/>
     public Task<bool> GetTwoFactorEnabledAsync(ApplicationUser user, CancellationToken cancellationToken) => Task.FromResult(user.TwoFactorEnabled);
+
+    /// <inheritdoc/>
+    public Task AddLoginAsync(ApplicationUser user, UserLoginInfo login, CancellationToken cancellationToken)
+    {
+        _context.UserLogins.Add(new UserLogin
+        {
+            LoginProvider = login.LoginProvider,
+            ProviderKey = login.ProviderKey,
+            ProviderDisplayName = login.ProviderDisplayName,
+            UserId = int.Parse(user.Id),
+        });
+        return Task.CompletedTask;
+    }
+
+    /// <inheritdoc/>
+    public Task RemoveLoginAsync(ApplicationUser user, string loginProvider, string providerKey, CancellationToken cancellationToken)
+    {
+        var login = _context.UserLogins.Get(loginProvider, providerKey);
+        if (login != null && login.UserId.ToString() == user.Id)
+        {
+            _context.UserLogins.Remove(login);
+        }
+        return Task.CompletedTask;
+    }
+
+    /// <inheritdoc/>
+    public Task<IList<UserLoginInfo>> GetLoginsAsync(ApplicationUser user, CancellationToken cancellationToken) =>
+        Task.FromResult<IList<UserLoginInfo>>(_context.GetUserLoginsByUserId(int.Parse(user.Id))
+            .Select(l => new UserLoginInfo(l.LoginProvider, l.ProviderKey, l.ProviderDisplayName)).ToList());
+
+    /// <inheritdoc/>
+    public Task<ApplicationUser?> FindByLoginAsync(string loginProvider, string providerKey, CancellationToken cancellationToken)
+    {
+        var login = _context.UserLogins.Get(loginProvider, providerKey);
+        var row = login == null ? null : _context.Users.Get(login.UserId);
+        return Task.FromResult(row == null ? null : MapToApplicationUser(row));
+    }
 
     /// <summary>
     /// Maps User to ApplicationUser.

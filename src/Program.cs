@@ -1,9 +1,12 @@
 using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Authentication.OpenIdConnect;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc.ApplicationParts;
 using Microsoft.AspNetCore.Razor.Hosting;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.FileProviders;
+using Microsoft.Extensions.Options;
 using Peach.Core;
 using Peach.Core.Auth;
 using Peach.Core.Auth.Handlers;
@@ -67,6 +70,11 @@ builder.Services.AddIdentity<ApplicationUser, IdentityRole>()
     .AddClaimsPrincipalFactory<AppClaimsPrincipalFactory>()
     .AddDefaultTokenProviders();
 builder.Services.AddScoped<ISecurityStampValidator, PeachSecurityStampValidator>();
+// Single sign-on: one OpenID Connect scheme per active provider row.
+builder.Services.AddSingleton<IAuthenticationSchemeProvider, OidcSchemeProvider>();
+builder.Services.AddSingleton<IConfigureOptions<OpenIdConnectOptions>, OidcProviderOptions>();
+builder.Services.TryAddEnumerable(ServiceDescriptor.Singleton<IPostConfigureOptions<OpenIdConnectOptions>, OpenIdConnectPostConfigureOptions>());
+builder.Services.AddScoped<IAuthProviderService, AuthProviderService>();
 
 // The extension points that resolve through DI, from every application part: the portal and its
 // active plugins. (KPIs, reports, report access providers and permissions are found by scanning.)
@@ -111,23 +119,23 @@ app.UseStaticFiles(new StaticFileOptions
     RequestPath = "/lib",
 });
 app.UseRouting();
-app.UseSession();
-app.UseAuthentication();
-if (localization.Enabled)
-{
-    app.UseRequestLocalization();
-}
-// Until the schema is deployed and a user exists, every request goes to the install screen.
+// Every request has the schema deployed first; until a user exists, each goes to the install screen.
 app.Use(async (context, next) =>
 {
-    if (!context.Request.Path.StartsWithSegments("/Install")
-        && !context.RequestServices.GetRequiredService<SystemEnrollmentService>().IsSystemInstalled())
+    if (!context.RequestServices.GetRequiredService<SystemEnrollmentService>().IsSystemInstalled()
+        && !context.Request.Path.StartsWithSegments("/Install"))
     {
         context.Response.Redirect(context.Request.PathBase + "/Install");
         return;
     }
     await next(context);
 });
+app.UseSession();
+app.UseAuthentication();
+if (localization.Enabled)
+{
+    app.UseRequestLocalization();
+}
 app.UseAuthorization();
 app.UseMiddleware<StrongCredentialMiddleware>();
 

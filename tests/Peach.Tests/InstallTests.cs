@@ -16,11 +16,11 @@ public class InstallTests : IAsyncLifetime
     {
         var client = _factory.NewClient();
 
+        Assert.Contains("name=\"CompanyName\"", await client.GetStringAsync("/Install"));
         var response = await client.GetAsync("/Company");
 
         Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
         Assert.Equal("/Install", response.Headers.Location!.OriginalString);
-        Assert.Contains("name=\"CompanyName\"", await client.GetStringAsync("/Install"));
     }
 
     [Fact]
