@@ -21,8 +21,17 @@ public class CustomUserStore :
     IUserSecurityStampStore<ApplicationUser>,
     IUserPhoneNumberStore<ApplicationUser>,
     IUserTwoFactorStore<ApplicationUser>,
-    IUserLoginStore<ApplicationUser>
+    IUserLoginStore<ApplicationUser>,
+    IUserAuthenticatorKeyStore<ApplicationUser>,
+    IUserTwoFactorRecoveryCodeStore<ApplicationUser>,
+    IUserPasskeyStore<ApplicationUser>
 {
+    /// <summary>
+    /// A user's UserSecurityKey rows: the authenticator key, and one row of this prefix holding the
+    /// unused recovery codes joined by ';'.
+    /// </summary>
+    private const string RecoveryCodesPrefix = "RecoveryCodes:";
+
     private readonly IPeachCoreDBContext _context;
 
     /// <summary>
@@ -254,6 +263,126 @@ public class CustomUserStore :
         var row = login == null ? null : _context.Users.Get(login.UserId);
         return Task.FromResult(row == null ? null : MapToApplicationUser(row));
     }
+
+    private UserSecurityKey? SecurityKey(ApplicationUser user, bool recoveryCodes) =>
+        _context.GetUserSecurityKeyByUserID(int.Parse(user.Id)).FirstOrDefault(k => k.SecretKey.StartsWith(RecoveryCodesPrefix) == recoveryCodes);
+
+    private void SetSecurityKey(ApplicationUser user, bool recoveryCodes, string secret)
+    {
+        var row = SecurityKey(user, recoveryCodes);
+        if (row == null)
+        {
+            _context.UserSecurityKeys.Add(new UserSecurityKey { UserID = int.Parse(user.Id), SecretKey = secret });
+        }
+        else
+        {
+            row.SecretKey = secret;
+            _context.UserSecurityKeys.Update(row);
+        }
+    }
+
+    /// <inheritdoc/>
+    public Task SetAuthenticatorKeyAsync(ApplicationUser user, string key, CancellationToken cancellationToken)
+    {
+        SetSecurityKey(user, false, key);
+        return Task.CompletedTask;
+    }
+
+    /// <inheritdoc/>
+    public Task<string?> GetAuthenticatorKeyAsync(ApplicationUser user, CancellationToken cancellationToken) =>
+        Task.FromResult(SecurityKey(user, false)?.SecretKey);
+
+    private List<string> RecoveryCodes(ApplicationUser user) =>
+        SecurityKey(user, true)?.SecretKey.Substring(RecoveryCodesPrefix.Length).Split(';', StringSplitOptions.RemoveEmptyEntries).ToList() ?? new List<string>();
+
+    /// <inheritdoc/>
+    public Task ReplaceCodesAsync(ApplicationUser user, IEnumerable<string> recoveryCodes, CancellationToken cancellationToken)
+    {
+        SetSecurityKey(user, true, RecoveryCodesPrefix + string.Join(";", recoveryCodes));
+        return Task.CompletedTask;
+    }
+
+    /// <inheritdoc/>
+    public async Task<bool> RedeemCodeAsync(ApplicationUser user, string code, CancellationToken cancellationToken)
+    {
+        var codes = RecoveryCodes(user);
+        if (!codes.Remove(code)) return false;
+        await ReplaceCodesAsync(user, codes, cancellationToken);
+        return true;
+    }
+
+    /// <inheritdoc/>
+    public Task<int> CountCodesAsync(ApplicationUser user, CancellationToken cancellationToken) => Task.FromResult(RecoveryCodes(user).Count);
+
+    private UserPasskey? PasskeyRow(byte[] credentialId) =>
+        _context.UserPasskeys.FirstOrDefault(p => p.CredentialId == EncodeId(credentialId));
+
+    private static string EncodeId(byte[] bytes) => System.Buffers.Text.Base64Url.EncodeToString(bytes);
+
+    /// <inheritdoc/>
+    public Task AddOrUpdatePasskeyAsync(ApplicationUser user, UserPasskeyInfo passkey, CancellationToken cancellationToken)
+    {
+        var row = PasskeyRow(passkey.CredentialId);
+        var isNew = row == null;
+        row ??= new UserPasskey { UserID = int.Parse(user.Id), CredentialId = EncodeId(passkey.CredentialId), CreatedAt = passkey.CreatedAt.UtcDateTime };
+        row.PublicKey = passkey.PublicKey;
+        row.Name = passkey.Name;
+        row.SignCount = passkey.SignCount;
+        row.Transports = passkey.Transports == null ? null : string.Join(",", passkey.Transports);
+        row.IsUserVerified = passkey.IsUserVerified;
+        row.IsBackupEligible = passkey.IsBackupEligible;
+        row.IsBackedUp = passkey.IsBackedUp;
+        row.AttestationObject = passkey.AttestationObject;
+        row.ClientDataJson = passkey.ClientDataJson;
+        if (isNew)
+        {
+            _context.UserPasskeys.Add(row);
+        }
+        else
+        {
+            // An existing passkey is stored again after each sign-in with its new counter.
+            row.LastUsedAt = DateTime.UtcNow;
+            _context.UserPasskeys.Update(row);
+        }
+        return Task.CompletedTask;
+    }
+
+    /// <inheritdoc/>
+    public Task<IList<UserPasskeyInfo>> GetPasskeysAsync(ApplicationUser user, CancellationToken cancellationToken) =>
+        Task.FromResult<IList<UserPasskeyInfo>>(_context.UserPasskeys.Where(p => p.UserID.ToString() == user.Id).Select(MapToPasskeyInfo).ToList());
+
+    /// <inheritdoc/>
+    public Task<ApplicationUser?> FindByPasskeyIdAsync(byte[] credentialId, CancellationToken cancellationToken)
+    {
+        var row = PasskeyRow(credentialId);
+        var user = row == null ? null : _context.Users.Get(row.UserID);
+        return Task.FromResult(user == null ? null : MapToApplicationUser(user));
+    }
+
+    /// <inheritdoc/>
+    public Task<UserPasskeyInfo?> FindPasskeyAsync(ApplicationUser user, byte[] credentialId, CancellationToken cancellationToken)
+    {
+        var row = PasskeyRow(credentialId);
+        return Task.FromResult(row == null || row.UserID.ToString() != user.Id ? null : MapToPasskeyInfo(row));
+    }
+
+    /// <inheritdoc/>
+    public Task RemovePasskeyAsync(ApplicationUser user, byte[] credentialId, CancellationToken cancellationToken)
+    {
+        var row = PasskeyRow(credentialId);
+        if (row != null && row.UserID.ToString() == user.Id)
+        {
+            _context.UserPasskeys.Remove(row);
+        }
+        return Task.CompletedTask;
+    }
+
+    private static UserPasskeyInfo MapToPasskeyInfo(UserPasskey row) =>
+        new(System.Buffers.Text.Base64Url.DecodeFromChars(row.CredentialId), row.PublicKey, new DateTimeOffset(DateTime.SpecifyKind(row.CreatedAt, DateTimeKind.Utc)),
+            (uint)row.SignCount, row.Transports?.Split(','), row.IsUserVerified, row.IsBackupEligible, row.IsBackedUp, row.AttestationObject, row.ClientDataJson)
+        {
+            Name = row.Name,
+        };
 
     /// <summary>
     /// Maps User to ApplicationUser.

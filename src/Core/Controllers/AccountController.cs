@@ -12,7 +12,7 @@ namespace Peach.Core.Controllers
     /// <summary>
     /// Sign-in with e-mail and password, sign-out, and the page a refused request lands on.
     /// </summary>
-    public class AccountController : Controller
+    public partial class AccountController : Controller
     {
         private readonly AppSignInManager _signInManager;
         private readonly UserManager<ApplicationUser> _userManager;
@@ -41,6 +41,10 @@ namespace Peach.Core.Controllers
             var result = user == null
                 ? Microsoft.AspNetCore.Identity.SignInResult.Failed
                 : await _signInManager.PasswordSignInAsync(user, model.Password, isPersistent: false, lockoutOnFailure: false);
+            if (result.RequiresTwoFactor)
+            {
+                return RedirectToAction(nameof(LoginWith2fa), new { model.ReturnUrl });
+            }
             if (!result.Succeeded)
             {
                 ModelState.AddModelError(string.Empty, this.PeachText()["Account.Login.Invalid"]);
