@@ -36,11 +36,7 @@ public class NotificationTests : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        var builder = WebApplication.CreateBuilder();
-        builder.WebHost.UseUrls("http://127.0.0.1:0");
-        _pushService = builder.Build();
-        PushServiceHost.Map(_pushService);
-        await _pushService.StartAsync();
+        _pushService = await PeachFactory.StartStandInAsync(PushServiceHost.Map);
         _push = new HttpClient { BaseAddress = new Uri(_pushService.Urls.First()) };
         _client = await _factory.AdminClientAsync();
     }

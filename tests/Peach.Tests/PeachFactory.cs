@@ -80,6 +80,17 @@ public class PeachFactory : WebApplicationFactory<Program>
         return client;
     }
 
+    /// <summary>Starts a stand-in service in this process, on a free port of this machine.</summary>
+    public static async Task<Microsoft.AspNetCore.Builder.WebApplication> StartStandInAsync(Action<Microsoft.AspNetCore.Builder.WebApplication> map)
+    {
+        var builder = Microsoft.AspNetCore.Builder.WebApplication.CreateBuilder();
+        builder.WebHost.UseUrls("http://127.0.0.1:0");
+        var app = builder.Build();
+        map(app);
+        await app.StartAsync();
+        return app;
+    }
+
     public override async ValueTask DisposeAsync()
     {
         await base.DisposeAsync();

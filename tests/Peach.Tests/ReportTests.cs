@@ -63,12 +63,7 @@ public class ReportTests : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        // The Chrome stand-in, on a free port of this machine.
-        var builder = WebApplication.CreateBuilder();
-        builder.WebHost.UseUrls("http://127.0.0.1:0");
-        _chrome = builder.Build();
-        ChromeServiceHost.Map(_chrome);
-        await _chrome.StartAsync();
+        _chrome = await PeachFactory.StartStandInAsync(ChromeServiceHost.Map);
         _factory.ChromeEndpoint = _chrome.Urls.First().Replace("http://", "ws://") + "/";
     }
 

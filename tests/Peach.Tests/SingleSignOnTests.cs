@@ -15,11 +15,7 @@ public class SingleSignOnTests : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        var builder = WebApplication.CreateBuilder();
-        builder.WebHost.UseUrls("http://127.0.0.1:0");
-        _provider = builder.Build();
-        OidcProviderHost.Map(_provider);
-        await _provider.StartAsync();
+        _provider = await PeachFactory.StartStandInAsync(OidcProviderHost.Map);
         // Sign-in cookies of the external flow are secure, so the portal is reached over https.
         _admin = await SignedInAsync(Client());
     }

@@ -143,8 +143,8 @@ public class StrongCredentialTests : IAsyncLifetime
             cose.WriteInt32(1); cose.WriteInt32(2);
             cose.WriteInt32(3); cose.WriteInt32(-7);
             cose.WriteInt32(-1); cose.WriteInt32(1);
-            cose.WriteInt32(-2); cose.WriteByteString(point.X);
-            cose.WriteInt32(-3); cose.WriteByteString(point.Y);
+            cose.WriteInt32(-2); cose.WriteByteString(point.X!);
+            cose.WriteInt32(-3); cose.WriteByteString(point.Y!);
             cose.WriteEndMap();
             var attested = new byte[16].Concat(new[] { (byte)0, (byte)_id.Length }).Concat(_id).Concat(cose.Encode()).ToArray();
             var attestation = new CborWriter();
