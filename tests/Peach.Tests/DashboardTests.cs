@@ -36,6 +36,12 @@ public class RestrictedKpi : KPIData
     public override object GetData() => Array.Empty<KeyValuePair<string, string>>();
 }
 
+/// <summary>A widget for user type 1, the administrator's type on a new database.</summary>
+public class AdministratorsKpi : RestrictedKpi
+{
+    public AdministratorsKpi() => AllowedUserRoles = new List<int> { 1 };
+}
+
 public class DashboardTests : IAsyncLifetime
 {
     private const string BannerId = "Peach_Tests_RegionBannerKpi";
@@ -54,6 +60,7 @@ public class DashboardTests : IAsyncLifetime
         var list = await _client.GetStringAsync("/Dashboard/GetKPIModal");
         Assert.Contains($"data-kpi-id=\"{BannerId}\"", list);
         Assert.DoesNotContain(RestrictedId, list);
+        Assert.Contains("data-kpi-id=\"Peach_Tests_AdministratorsKpi\"", list);
 
         var batch = await _client.PostAsJsonAsync("/Dashboard/GetBatchKPIViews?Region=South", new[]
         {

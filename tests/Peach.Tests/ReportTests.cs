@@ -127,5 +127,12 @@ public class ReportTests : IAsyncLifetime
         Assert.DoesNotContain("Users only", readerList);
         Assert.StartsWith("/Account/AccessDenied", (await reader.GetAsync("/Reports/ViewReport?report=UsersOnlyReport&name=x")).Headers.Location!.PathAndQuery);
         Assert.StartsWith("/Account/AccessDenied", (await reader.GetAsync("/Reports/ViewReport?report=WithdrawnReport&name=x")).Headers.Location!.PathAndQuery);
+
+        // Ordered by a column, ascending (1) and descending (2).
+        await admin.GetAsync($"/Reports/ViewReport?report={LoginAudit}&name=x");
+        var today = DateTime.Now.ToString("yyyy-MM-dd");
+        string Users(string html) => string.Join(",", System.Text.RegularExpressions.Regex.Matches(html, @"<td>(\w+)@acme.test").Select(m => m.Groups[1].Value));
+        Assert.Equal("admin,reader", Users(await admin.GetStringAsync($"/Reports/HtmlReport?FromDate={today}&ToDate={today}&orderProperty=Name&orderType=1")));
+        Assert.Equal("reader,admin", Users(await admin.GetStringAsync($"/Reports/HtmlReport?FromDate={today}&ToDate={today}&orderProperty=Name&orderType=2")));
     }
 }

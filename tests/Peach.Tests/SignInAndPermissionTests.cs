@@ -63,9 +63,11 @@ public class SignInAndPermissionTests : IAsyncLifetime
     [Fact]
     public async Task ASignedOutRequestToAProtectedPageGoesToLoginWithItsReturnUrl()
     {
-        var response = await _factory.NewClient().GetAsync("/Plugin");
+        var client = _factory.NewClient();
+        var response = await client.GetAsync("/Plugin");
 
         Assert.Equal("/Account/Login?ReturnUrl=%2FPlugin", response.Headers.Location!.PathAndQuery);
+        Assert.Contains("<h1 class=\"h3\">Privacy</h1>", await client.GetStringAsync("/Privacy"));
     }
 
     [Fact]
