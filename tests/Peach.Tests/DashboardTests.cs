@@ -1,7 +1,6 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
-using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
@@ -81,15 +80,7 @@ public class DashboardTests : IAsyncLifetime
     [Fact]
     public async Task APushToTheCompanyGroupReachesAConnectedDashboard()
     {
-        var cookies = string.Join("; ", (await _factory.SignInResponseCookiesAsync()));
-        var hub = new HubConnectionBuilder()
-            .WithUrl(new Uri(_factory.Server.BaseAddress, "hubs/dashboard"), o =>
-            {
-                o.Transports = HttpTransportType.LongPolling;
-                o.HttpMessageHandlerFactory = _ => _factory.Server.CreateHandler();
-                o.Headers["Cookie"] = cookies;
-            })
-            .Build();
+        var hub = await _factory.AdminHubAsync("hubs/dashboard");
         var received = new TaskCompletionSource<List<KeyValuePair<string, string>>>();
         hub.On<List<KeyValuePair<string, string>>>(DashboardPush.KpiValueEvent, values => received.TrySetResult(values));
         await hub.StartAsync();

@@ -4,6 +4,7 @@ using System.Security.Cryptography;
 using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
 using Peach.Core.Models.Notifications;
 using Peach.Core.Notifications;
@@ -109,8 +110,15 @@ public class NotificationTests : IAsyncLifetime
         var laptop = await SubscribeAsync(installedApp: false);
         var phone = await SubscribeAsync(installedApp: true);
 
+        var hub = await _factory.AdminHubAsync("hubs/notifications");
+        var inApp = new TaskCompletionSource<NotificationViewModel>();
+        hub.On<NotificationViewModel>("ReceiveNotification", n => inApp.TrySetResult(n));
+        await hub.StartAsync();
+
         // Security pushes to browsers, and to the installed app by inheriting that default.
         await SendAsync(CoreNotificationCategories.Security);
+        Assert.Equal(("Title", "Core.Security"), ((await inApp.Task.WaitAsync(TimeSpan.FromSeconds(10))).Title, inApp.Task.Result.Category));
+        await hub.DisposeAsync();
         // Background jobs push to neither by default.
         await SendAsync(CoreNotificationCategories.BackgroundJobs);
 

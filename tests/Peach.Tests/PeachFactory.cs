@@ -2,6 +2,7 @@ using System.Net;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
 using Peach.Core.DatabaseContext;
 using Peach.Core.Services;
@@ -78,6 +79,20 @@ public class PeachFactory : WebApplicationFactory<Program>
         }
         Assert.Equal(HttpStatusCode.Redirect, (await SignInAsync(client)).StatusCode);
         return client;
+    }
+
+    /// <summary>A SignalR connection to one of the program's hubs, signed in as the administrator (not yet started).</summary>
+    public async Task<HubConnection> AdminHubAsync(string path)
+    {
+        var cookies = string.Join("; ", await SignInResponseCookiesAsync());
+        return new HubConnectionBuilder()
+            .WithUrl(new Uri(Server.BaseAddress, path), o =>
+            {
+                o.Transports = Microsoft.AspNetCore.Http.Connections.HttpTransportType.LongPolling;
+                o.HttpMessageHandlerFactory = _ => Server.CreateHandler();
+                o.Headers["Cookie"] = cookies;
+            })
+            .Build();
     }
 
     /// <summary>Starts a stand-in service in this process, on a free port of this machine.</summary>
