@@ -35,9 +35,10 @@ public class PluginTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task AnActivePluginsControllerMenuAndKpiTakeEffect()
+    public async Task AnActivePluginsControllerMenuClaimsAndKpiTakeEffect()
     {
-        Assert.Equal("Hello from the sample plugin", await _client.GetStringAsync("/Sample"));
+        // The plugin's claims provider added its claim at sign-in.
+        Assert.Equal("Hello from the sample plugin, admin@acme.test", await _client.GetStringAsync("/Sample"));
         Assert.Contains("href=\"/Sample\"", await _client.GetStringAsync("/"));
         Assert.Contains("data-kpi-id=\"SamplePlugin_SampleKpi\"", await _client.GetStringAsync("/Dashboard/GetKPIModal"));
     }

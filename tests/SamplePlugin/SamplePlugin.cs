@@ -2,6 +2,7 @@ using System.Security.Claims;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Peach.Core.Interfaces;
+using Peach.Core.Models.Auth;
 using Peach.Core.Models.Navigation;
 using Peach.Core.Shared;
 using Peach.Dashboard.KPI.Core;
@@ -16,13 +17,19 @@ public class Plugin : IPlugin
 [Authorize]
 public class SampleController : Controller
 {
-    public IActionResult Index() => Content("Hello from the sample plugin");
+    public IActionResult Index() => Content($"Hello from the sample plugin, {User.FindFirst("SamplePlugin")?.Value}");
 }
 
 public class SampleMenuProvider : IMenuProvider
 {
     public Task<List<MenuItem>> GetMenuItemsAsync(ClaimsPrincipal user) =>
         Task.FromResult(new List<MenuItem> { new() { Title = "Sample", Url = "~/Sample", Icon = "fa-star", Order = 100 } });
+}
+
+public class SampleClaimsProvider : IClaimsAdditionProvider
+{
+    public Task<IEnumerable<Claim>> GetClaimsAsync(ApplicationUser user) =>
+        Task.FromResult<IEnumerable<Claim>>(new[] { new Claim("SamplePlugin", user.Email!) });
 }
 
 public class SampleKpi : KPIData
