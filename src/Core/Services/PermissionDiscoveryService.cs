@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Reflection;
 using Peach.Core.Attributes;
+using Peach.Core.Helpers;
 
 namespace Peach.Core.Services
 {
@@ -29,31 +30,24 @@ namespace Peach.Core.Services
         public List<PermissionItem> GetAllPermissions()
         {
             var items = new List<PermissionItem>();
-            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            foreach (var type in LoadedTypes.All().Where(t => t.IsEnum))
             {
-                Type[] types;
-                try { types = assembly.GetTypes(); }
-                catch (ReflectionTypeLoadException ex) { types = ex.Types.Where(t => t != null).ToArray()!; }
-
-                foreach (var type in types.Where(t => t.IsEnum))
+                var group = type.GetCustomAttribute<PermissionEnumAttribute>();
+                if (group == null) continue;
+                var enumClaim = type.GetCustomAttribute<PermissionRequireClaimAttribute>();
+                foreach (var field in type.GetFields(BindingFlags.Public | BindingFlags.Static))
                 {
-                    var group = type.GetCustomAttribute<PermissionEnumAttribute>();
-                    if (group == null) continue;
-                    var enumClaim = type.GetCustomAttribute<PermissionRequireClaimAttribute>();
-                    foreach (var field in type.GetFields(BindingFlags.Public | BindingFlags.Static))
+                    var claim = field.GetCustomAttribute<PermissionRequireClaimAttribute>() ?? enumClaim;
+                    items.Add(new PermissionItem
                     {
-                        var claim = field.GetCustomAttribute<PermissionRequireClaimAttribute>() ?? enumClaim;
-                        items.Add(new PermissionItem
-                        {
-                            Key = field.GetCustomAttribute<DescriptionAttribute>()?.Description ?? field.Name,
-                            Name = field.Name,
-                            Group = group.GroupName,
-                            ParentKey = field.GetCustomAttribute<PermissionDependencyAttribute>()?.DependencyKey,
-                            Warning = field.GetCustomAttribute<PermissionWarningAttribute>()?.Message,
-                            GlobalLocked = field.GetCustomAttribute<PermissionGlobalLockedAttribute>() != null,
-                            ClaimExpression = claim == null ? null : new KeyValuePair<string, string>(claim.Claim, claim.Value),
-                        });
-                    }
+                        Key = field.GetCustomAttribute<DescriptionAttribute>()?.Description ?? field.Name,
+                        Name = field.Name,
+                        Group = group.GroupName,
+                        ParentKey = field.GetCustomAttribute<PermissionDependencyAttribute>()?.DependencyKey,
+                        Warning = field.GetCustomAttribute<PermissionWarningAttribute>()?.Message,
+                        GlobalLocked = field.GetCustomAttribute<PermissionGlobalLockedAttribute>() != null,
+                        ClaimExpression = claim == null ? null : new KeyValuePair<string, string>(claim.Claim, claim.Value),
+                    });
                 }
             }
             return items;

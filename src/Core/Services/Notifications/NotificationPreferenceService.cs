@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System.Reflection;
 using Peach.Core.Attributes;
 using Peach.Core.DatabaseContext;
+using Peach.Core.Helpers;
 using Peach.Core.Models.Notifications;
 
 namespace Peach.Core.Services.Notifications;
@@ -19,8 +20,7 @@ public class NotificationPreferenceService
 
     /// <summary>Each category by key, with its enum member and its defaults as a preference row.</summary>
     public static IReadOnlyDictionary<string, (Enum Category, NotificationPreferenceItem Defaults)> Categories() =>
-        AppDomain.CurrentDomain.GetAssemblies()
-            .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException) { return Array.Empty<Type>(); } })
+        LoadedTypes.All()
             .Where(t => t.IsEnum && t.GetCustomAttribute<NotificationCategoryEnumAttribute>() != null)
             .SelectMany(t => t.GetFields(BindingFlags.Public | BindingFlags.Static).Select(f =>
             {

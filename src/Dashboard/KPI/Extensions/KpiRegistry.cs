@@ -1,4 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
+using Peach.Core.Helpers;
 using Peach.Core.Services;
 using Peach.Dashboard.KPI.Core;
 
@@ -12,8 +13,7 @@ public class KpiRegistry : IKpiRegistry
 {
     public KpiRegistry(IServiceProvider services)
     {
-        Kpis = AppDomain.CurrentDomain.GetAssemblies()
-            .SelectMany(a => { try { return a.GetTypes(); } catch { return Array.Empty<Type>(); } })
+        Kpis = LoadedTypes.All()
             .Where(t => typeof(KPIData).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface)
             // A plugin loaded again into a new load context is the same KPI.
             .DistinctBy(t => t.FullName)
