@@ -78,7 +78,7 @@ WriteAttributeValue("", 359, T["Users.Details.Avatar"], 359, 26, false);
                                                                                   Write(T["Users.Details.FullName"]);
             WriteLiteral("</h6></div>\n                                <div class=\"col-sm-8 text-dark fw-semibold\">\n                                    ");
                                Write(Model.NormalizedName);
-            WriteLiteral("<div>\n                                </div>\n                                <hr class=\"my-3 opacity-25\">\n                                <div class=\"row g-3\">\n                                    <div class=\"col-sm-4\"><h6 class=\"mb-0 text-muted\">");
+            WriteLiteral("</div>\n                                </div>\n                                <hr class=\"my-3 opacity-25\">\n                                <div class=\"row g-3\">\n                                    <div class=\"col-sm-4\"><h6 class=\"mb-0 text-muted\">");
                                                                                   Write(T["Account.Common.Email"]);
             WriteLiteral("</h6></div>\n                                    <div class=\"col-sm-8 text-dark fw-semibold\">");
                                                                        Write(Model.EmailAddress);

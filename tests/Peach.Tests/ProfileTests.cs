@@ -1,5 +1,6 @@
 using System.Net;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 
 namespace Peach.Tests;
 
@@ -23,6 +24,9 @@ public class ProfileTests : IAsyncLifetime
         var page = await _client.GetStringAsync($"/Users/Details/{_adminId}");
         Assert.Contains(PeachFactory.AdminEmail, page);
         Assert.Contains("id=\"settings-tab\"", page);
+        // The overview pane is closed before the settings pane opens, so Settings is not hidden inside it.
+        var overview = page[page.LastIndexOf("<div", page.IndexOf("id=\"overview\""))..page.LastIndexOf("<div", page.IndexOf("id=\"settings\""))];
+        Assert.Equal(Regex.Matches(overview, "<div").Count, Regex.Matches(overview, "</div>").Count);
 
         var response = await _client.PostAsync("/Users/UpdateProfile", new FormUrlEncodedContent(new Dictionary<string, string>
         {
