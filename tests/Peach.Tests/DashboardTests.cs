@@ -1,6 +1,8 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
@@ -41,6 +43,17 @@ public class AdministratorsKpi : RestrictedKpi
     public AdministratorsKpi() => AllowedUserRoles = new List<int> { 1 };
 }
 
+/// <summary>A chart widget whose options hold quotes and an ampersand.</summary>
+public class SalesChartKpi : KPIData
+{
+    public SalesChartKpi()
+    {
+        KpiType = KpiTypes.ApexCharts;
+    }
+
+    public override object GetData() => new { chart = new { type = "bar" }, title = new { text = "\"Q1\" & Q2" }, series = new[] { new { name = "Sales", data = new[] { 3, 5 } } } };
+}
+
 public class DashboardTests : IAsyncLifetime
 {
     private const string BannerId = "Peach_Tests_RegionBannerKpi";
@@ -78,12 +91,19 @@ public class DashboardTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task AChartWidgetHandsItsOptionsIntactToTheDashboardScript()
+    {
+        var view = await _client.GetStringAsync("/Dashboard/GetKPIView/Peach_Tests_SalesChartKpi");
+        var options = WebUtility.HtmlDecode(Regex.Match(view, "data-options=\"([^\"]*)\"").Groups[1].Value);
+        Assert.True(JsonNode.DeepEquals(JsonSerializer.SerializeToNode(new SalesChartKpi().GetData()), JsonNode.Parse(options)));
+    }
+
+    [Fact]
     public async Task APushToTheCompanyGroupReachesAConnectedDashboard()
     {
-        var hub = await _factory.AdminHubAsync("hubs/dashboard");
+        var hub = await _factory.AdminHubAsync<DashboardHub>("hubs/dashboard", c => c.Group(DashboardHub.CompanyGroup(1)));
         var received = new TaskCompletionSource<List<KeyValuePair<string, string>>>();
         hub.On<List<KeyValuePair<string, string>>>(DashboardPush.KpiValueEvent, values => received.TrySetResult(values));
-        await hub.StartAsync();
 
         var hubContext = _factory.Services.GetRequiredService<IHubContext<DashboardHub>>();
         await hubContext.CompanySite(1, 2).UpdateKpiValuesAsync(new[] { KeyValuePair.Create("Region", "Other site") });

@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
+using Peach.Core.Hubs;
 using Peach.Core.Models.Notifications;
 using Peach.Core.Notifications;
 using Peach.Core.Services;
@@ -110,10 +111,9 @@ public class NotificationTests : IAsyncLifetime
         var laptop = await SubscribeAsync(installedApp: false);
         var phone = await SubscribeAsync(installedApp: true);
 
-        var hub = await _factory.AdminHubAsync("hubs/notifications");
+        var hub = await _factory.AdminHubAsync<NotificationHub>("hubs/notifications", c => c.User("1"));
         var inApp = new TaskCompletionSource<NotificationViewModel>();
         hub.On<NotificationViewModel>("ReceiveNotification", n => inApp.TrySetResult(n));
-        await hub.StartAsync();
 
         // Security pushes to browsers, and to the installed app by inheriting that default.
         await SendAsync(CoreNotificationCategories.Security);

@@ -2,6 +2,7 @@ using System.Net;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.SignalR;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
 using Peach.Core.DatabaseContext;
@@ -81,11 +82,15 @@ public class PeachFactory : WebApplicationFactory<Program>
         return client;
     }
 
-    /// <summary>A SignalR connection to one of the program's hubs, signed in as the administrator (not yet started).</summary>
-    public async Task<HubConnection> AdminHubAsync(string path)
+    /// <summary>
+    /// A started SignalR connection to one of the program's hubs, signed in as the administrator. The
+    /// handshake ends before the hub counts the connection, so a probe goes to the target (the user or
+    /// a group) until one arrives.
+    /// </summary>
+    public async Task<HubConnection> AdminHubAsync<THub>(string path, Func<IHubClients, IClientProxy> target) where THub : Hub
     {
         var cookies = string.Join("; ", await SignInResponseCookiesAsync());
-        return new HubConnectionBuilder()
+        var hub = new HubConnectionBuilder()
             .WithUrl(new Uri(Server.BaseAddress, path), o =>
             {
                 o.Transports = Microsoft.AspNetCore.Http.Connections.HttpTransportType.LongPolling;
@@ -93,6 +98,19 @@ public class PeachFactory : WebApplicationFactory<Program>
                 o.Headers["Cookie"] = cookies;
             })
             .Build();
+        var counted = new TaskCompletionSource();
+        using (hub.On("Probe", () => counted.TrySetResult()))
+        {
+            await hub.StartAsync();
+            var clients = Services.GetRequiredService<IHubContext<THub>>().Clients;
+            for (var tries = 0; !counted.Task.IsCompleted; tries++)
+            {
+                Assert.True(tries < 200, "The hub did not count the connection.");
+                await target(clients).SendAsync("Probe");
+                await Task.WhenAny(counted.Task, Task.Delay(50));
+            }
+        }
+        return hub;
     }
 
     /// <summary>Starts a stand-in service in this process, on a free port of this machine.</summary>
