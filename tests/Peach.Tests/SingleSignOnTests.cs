@@ -1,4 +1,5 @@
 using System.Net;
+using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -99,5 +100,16 @@ public class SingleSignOnTests : IAsyncLifetime
         Assert.Equal("/", signedIn.Headers.Location!.OriginalString);
         Assert.Contains("Welcome, admin@acme.test", await visitor.GetStringAsync("/"));
         Assert.Equal(2, _factory.Context.AuditTrails.Count(a => a.Page == "Login"));
+
+        // With two-factor sign-in on, the provider's sign-in is finished with the authenticator's code.
+        var key = Regex.Match(await _admin.GetStringAsync("/Account/EnableAuthenticator"), "<kbd id=\"sharedKey\">([A-Z2-7]+)</kbd>").Groups[1].Value;
+        await PeachFactory.PostFormAsync(_admin, "/Account/EnableAuthenticator", new() { ["code"] = StrongCredentialTests.Totp(key) });
+        var twoFactor = Client();
+        var challenged = await ThroughProviderAsync(twoFactor,
+            await PeachFactory.PostFormAsync(twoFactor, "/Account/Login", new() { ["provider"] = "stub" }, "/Account/ExternalLogin"), PeachFactory.AdminEmail);
+        Assert.StartsWith("/Account/LoginWith2fa", challenged.Headers.Location!.OriginalString);
+        var finished = await PeachFactory.PostFormAsync(twoFactor, "/Account/LoginWith2fa", new() { ["code"] = StrongCredentialTests.Totp(key) });
+        Assert.Equal("/", finished.Headers.Location!.OriginalString);
+        Assert.Contains("Welcome, admin@acme.test", await twoFactor.GetStringAsync("/"));
     }
 }

@@ -34,7 +34,7 @@ public class StrongCredentialTests : IAsyncLifetime
     }
 
     /// <summary>The RFC 6238 code of a base32 key at this moment.</summary>
-    private static string Totp(string base32Key)
+    internal static string Totp(string base32Key)
     {
         var bits = string.Concat(base32Key.ToUpperInvariant().Select(c => Convert.ToString("ABCDEFGHIJKLMNOPQRSTUVWXYZ234567".IndexOf(c), 2).PadLeft(5, '0')));
         var key = Enumerable.Range(0, bits.Length / 8).Select(i => Convert.ToByte(bits.Substring(i * 8, 8), 2)).ToArray();

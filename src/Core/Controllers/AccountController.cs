@@ -78,6 +78,10 @@ namespace Peach.Core.Controllers
                 ? Microsoft.AspNetCore.Identity.SignInResult.Failed
                 : await _signInManager.ExternalLoginSignInAsync(info.LoginProvider, info.ProviderKey, isPersistent: false, bypassTwoFactor: false);
             await HttpContext.SignOutAsync(IdentityConstants.ExternalScheme);
+            if (result.RequiresTwoFactor)
+            {
+                return RedirectToAction(nameof(LoginWith2fa), new { returnUrl });
+            }
             if (!result.Succeeded)
             {
                 ModelState.AddModelError(string.Empty, this.PeachText()["Account.External.NotLinked"]);
