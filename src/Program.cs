@@ -29,6 +29,8 @@ builder.Configuration.AddJsonFile("appsettings.Plugins.json", optional: true, re
 
 var localization = builder.Configuration.GetSection(PeachLocalizationOptions.SectionName).Get<PeachLocalizationOptions>() ?? new PeachLocalizationOptions();
 builder.Services.AddLocalization();
+// The layout lists a page's hreflang alternates from these settings.
+builder.Services.AddSingleton(localization);
 if (localization.Enabled)
 {
     builder.Services.Configure<RequestLocalizationOptions>(options => PeachLocalization.Configure(options, localization));
@@ -69,6 +71,8 @@ builder.Services.AddIdentity<ApplicationUser, IdentityRole>()
     .AddSignInManager<AppSignInManager>()
     .AddClaimsPrincipalFactory<AppClaimsPrincipalFactory>()
     .AddDefaultTokenProviders();
+// One sign-in serves every language's URLs, though a language prefix is moved into PathBase.
+builder.Services.ConfigureApplicationCookie(options => options.Cookie.Path = "/");
 builder.Services.AddScoped<ISecurityStampValidator, PeachSecurityStampValidator>();
 // Single sign-on: one OpenID Connect scheme per active provider row.
 builder.Services.AddSingleton<IAuthenticationSchemeProvider, OidcSchemeProvider>();

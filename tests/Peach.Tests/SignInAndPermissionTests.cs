@@ -135,6 +135,16 @@ public class UrlLanguageTests : IAsyncLifetime
         Assert.Contains("<html lang=\"fr\">", french);
         Assert.Contains("action=\"/fr/Account/Login\"", french);
         Assert.Contains("<html lang=\"en\">", plain);
+
+        // A sign-in under /fr holds on the default language's URLs too, and each page lists its alternates.
+        Assert.Equal("/fr", (await PeachFactory.PostFormAsync(client, "/fr/Account/Login", new() { ["Email"] = PeachFactory.AdminEmail, ["Password"] = PeachFactory.AdminPassword })).Headers.Location!.OriginalString);
+        var company = await client.GetAsync("/Company");
+        Assert.Equal(HttpStatusCode.OK, company.StatusCode);
+        Assert.Contains("<html lang=\"en\">", await company.Content.ReadAsStringAsync());
+        var frenchCompany = await client.GetStringAsync("/fr/Company");
+        Assert.Contains("<link rel=\"alternate\" hreflang=\"en\" href=\"http://localhost/Company\" />", frenchCompany);
+        Assert.Contains("<link rel=\"alternate\" hreflang=\"fr\" href=\"http://localhost/fr/Company\" />", frenchCompany);
+        Assert.Contains("<link rel=\"alternate\" hreflang=\"x-default\" href=\"http://localhost/Company\" />", frenchCompany);
     }
 }
 
