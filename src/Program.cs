@@ -36,7 +36,9 @@ if (localization.Enabled)
     builder.Services.Configure<RequestLocalizationOptions>(options => PeachLocalization.Configure(options, localization));
 }
 
+// Runtime compilation renders the report views that ReportsController writes from a report's assembly.
 var mvc = builder.Services.AddControllersWithViews()
+    .AddRazorRuntimeCompilation()
     .AddDataAnnotationsLocalization(options => options.DataAnnotationLocalizerProvider = (_, factory) => factory.Create(typeof(PeachText)));
 Startup.LoadPlugins(mvc, builder.Configuration);
 

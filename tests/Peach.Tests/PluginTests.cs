@@ -1,5 +1,7 @@
+using System.IO.Compression;
 using System.Net;
 using System.Text.Json.Nodes;
+using Peach.Core.Controllers;
 
 namespace Peach.Tests;
 
@@ -16,6 +18,9 @@ public class PluginTests : IAsyncLifetime
         public Factory()
         {
             Directory.CreateDirectory(Path.Combine(ContentRoot, "node_modules"));
+            // ReportsController writes a report's embedded view here; the list it keeps is found anew.
+            Directory.CreateDirectory(Path.Combine(ContentRoot, "Views", "Reports"));
+            ReportsController.Reports.Clear();
             File.WriteAllText(Path.Combine(ContentRoot, "appsettings.Plugins.json"),
                 "{ \"PluginSettings\": { \"SamplePlugin\": { \"IsActive\": true }, \"Other\": { \"IsActive\": false } } }");
         }
@@ -26,7 +31,13 @@ public class PluginTests : IAsyncLifetime
     private readonly Factory _factory = new();
     private HttpClient _client = null!;
 
-    public async Task InitializeAsync() => _client = await _factory.AdminClientAsync();
+    public async Task InitializeAsync()
+    {
+        _client = await _factory.AdminClientAsync();
+        // The report list is kept for the process: it is found here, so the plugin's view is written
+        // into this content root and no later program finds the still loaded plugin and writes it into src/.
+        await _client.GetAsync("/Reports");
+    }
 
     public async Task DisposeAsync()
     {
@@ -41,6 +52,18 @@ public class PluginTests : IAsyncLifetime
         Assert.Equal("Hello from the sample plugin, admin@acme.test", await _client.GetStringAsync("/Sample"));
         Assert.Contains("href=\"/Sample\"", await _client.GetStringAsync("/"));
         Assert.Contains("data-kpi-id=\"SamplePlugin_SampleKpi\"", await _client.GetStringAsync("/Dashboard/GetKPIModal"));
+    }
+
+    [Fact]
+    public async Task APluginsReportRendersWithTheViewItsAssemblyShips()
+    {
+        Assert.Contains("Sample companies", await _client.GetStringAsync("/Reports"));
+        await _client.GetAsync("/Reports/ViewReport?report=SampleReport&name=Sample");
+
+        Assert.Matches(@"<td>Acme</td>\s*<td>Administrator</td>", await _client.GetStringAsync("/Reports/HtmlReport"));
+        using var zip = new ZipArchive(new MemoryStream(await _client.GetByteArrayAsync("/Reports/GetCSV")));
+        using var reader = new StreamReader(zip.GetEntry("xl/sharedStrings.xml")!.Open());
+        Assert.Contains("Administrator", await reader.ReadToEndAsync());
     }
 
     [Fact]

@@ -1,11 +1,14 @@
 using System.Security.Claims;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Rendering;
+using Peach.Core.DatabaseContext;
 using Peach.Core.Interfaces;
 using Peach.Core.Models.Auth;
 using Peach.Core.Models.Navigation;
 using Peach.Core.Shared;
 using Peach.Dashboard.KPI.Core;
+using PeachReporting.Core;
 
 namespace SamplePlugin;
 
@@ -37,4 +40,24 @@ public class SampleKpi : KPIData
     public SampleKpi() => KpiType = KpiTypes.Banner;
 
     public override object GetData() => new[] { KeyValuePair.Create("Sample", "42") };
+}
+
+/// <summary>A report whose view, SampleReport.cshtml, ships inside this assembly.</summary>
+public class SampleReport : ReportData
+{
+    private readonly IPeachCoreDBContext _context;
+
+    public SampleReport(IPeachCoreDBContext context)
+    {
+        _context = context;
+        ReportName = "SampleReport";
+        ReportTitle = "Sample companies";
+        GroupName = "Sample";
+    }
+
+    public override object GetData() => _context.Companies.ToList();
+    public override dynamic GetDefaultData(string FieldName) => null!;
+    public override IEnumerable<SelectListItem> GetDropwdownData(string FieldName) => null!;
+    public override dynamic GetDynamicData(string FieldName, string value) => null!;
+    public override string GetTextFromValue(string FieldName) => null!;
 }
