@@ -19,6 +19,7 @@ public class CustomUserStore :
     IUserPasswordStore<ApplicationUser>,
     IUserEmailStore<ApplicationUser>,
     IUserSecurityStampStore<ApplicationUser>,
+    // Two-factor sign-in asks every token provider, the phone's among them, whether it can serve.
     IUserPhoneNumberStore<ApplicationUser>,
     IUserTwoFactorStore<ApplicationUser>,
     IUserLoginStore<ApplicationUser>,

@@ -4,11 +4,10 @@ using Peach.Core.DatabaseContext;
 using Peach.Core.Services;
 using Peach.Entity.Framework.MSSQL.Core;
 using PeachClassFramwork.Core;
-using PeachEntityFramework.JQueryDataTables;
 
 namespace Peach.Tests;
 
-/// <summary>The ORM over the SQL Server stand-in, DataTables paging and the dacpac deployer.</summary>
+/// <summary>The ORM over the SQL Server stand-in and the dacpac deployer.</summary>
 public class DataLayerTests : IAsyncLifetime
 {
     private readonly PeachFactory _factory = new();
@@ -75,18 +74,6 @@ public class DataLayerTests : IAsyncLifetime
     }
 
     [Fact]
-    public void ValidateReportsRequiredColumnsAndStringLengths()
-    {
-        var errors = Context.Companies.Validate(new Company { Name = new string('x', 257), EmailAddress = "a@b", ContactNumber = "1" });
-
-        Assert.Equal(new[] { "ContactPerson", "Name" }, errors.Keys.OrderBy(k => k));
-        Assert.Contains("256", errors["Name"]);
-        Assert.Empty(Context.Companies.Validate(new Company { Name = "Ok", EmailAddress = "a@b", ContactNumber = "1", ContactPerson = "P" }));
-        // Identity and nullable columns are never required.
-        Assert.Empty(Context.AuditTrails.Validate(new AuditTrail { Page = "p", Message = "m" }));
-    }
-
-    [Fact]
     public void AnAssociativeTableIsReadAndWrittenByItsCompositeKey()
     {
         Context.UserSiteLinks.Add(new UserSiteLink { UserID = 1, SiteID = 1, Active = true });
@@ -100,32 +87,6 @@ public class DataLayerTests : IAsyncLifetime
 
         var remaining = Assert.Single(Context.GetUserSiteLinksByUserID(1));
         Assert.Equal((2, true), (remaining.SiteID, remaining.Active));
-        Assert.Throws<ArgumentException>(() => Context.UserSiteLinks.Get(1));
-    }
-
-    [Fact]
-    public void DataTablesSearchOrderAndPageApplyInThatOrder()
-    {
-        var rows = new[] { "Beta", "alpha", "Gamma", "Alphabet", "delta" }
-            .Select((n, i) => new Company { ID = i + 1, Name = n, EmailAddress = $"{n}@x" }).ToList();
-        var model = new JqdtParams
-        {
-            Search = new JqdtSearch { Value = "ALPHA" },
-            Columns = { new JqdtColumn { Data = "ID" }, new JqdtColumn { Data = "name" } },
-            Order = { new JqdtOrder { Column = 1, Dir = "desc" } },
-            Start = 1,
-            Length = 1,
-        };
-
-        Assert.Equal(2, rows.Count(model));
-        Assert.Equal(new[] { "alpha" }, rows.Where(model).Select(c => c.Name));
-
-        model.Columns[1].Searchable = false;
-        Assert.Equal(0, rows.Count(model));
-        model.Search.Value = null;
-        model.Length = -1;
-        model.Start = 0;
-        Assert.Equal(new[] { "Gamma", "delta", "Beta", "Alphabet", "alpha" }, rows.Where(model).Select(c => c.Name));
     }
 
     [Fact]

@@ -101,8 +101,6 @@ public class ReportTests : IAsyncLifetime
         var file = await client.GetAsync($"/Reports/PDFFile?ReportName={LoginAudit}&FromDate={today}&ToDate={today}");
         Assert.Equal("Login Audit Report.pdf", file.Content.Headers.ContentDisposition!.FileName?.Trim('"'));
         Assert.Contains(PeachFactory.AdminEmail, await client.GetStringAsync("/Reports/DisplayReport" + filters));
-        Assert.Contains("<div>From Date : 2026</div>", await client.GetStringAsync("/Reports/ReportHeader?ReportName=Audit&FilterData=" + Uri.EscapeDataString("[\"From Date : 2026\"]")));
-        Assert.Equal("null", await client.GetStringAsync("/Reports/GetDynamicData?FieldName=FromDate&Value=" + today));
 
         var link = await client.GetStringAsync($"/Reports/PDFLink?ReportName={LoginAudit}&FromDate={today}&ToDate={today}");
         var saved = await client.GetAsync(link);

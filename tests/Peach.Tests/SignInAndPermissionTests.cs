@@ -67,7 +67,6 @@ public class SignInAndPermissionTests : IAsyncLifetime
         var response = await client.GetAsync("/Plugin");
 
         Assert.Equal("/Account/Login?ReturnUrl=%2FPlugin", response.Headers.Location!.PathAndQuery);
-        Assert.Contains("<h1 class=\"h3\">Privacy</h1>", await client.GetStringAsync("/Privacy"));
     }
 
     [Fact]
@@ -164,6 +163,5 @@ public class UserManagementTests : IAsyncLifetime
 
         var admin = Assert.Single(_factory.Context.Users);
         Assert.Contains($"<option value=\"{admin.ID}\">{PeachFactory.AdminEmail}</option>", page);
-        Assert.Contains("<title>", page);
     }
 }

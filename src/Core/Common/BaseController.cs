@@ -16,5 +16,5 @@ public abstract class BaseController : Controller
     /// <summary>The users of the signed-in user's company.</summary>
     protected DataHandler<UMUser> UMUsers => new(() => HttpContext.RequestServices.GetRequiredService<IPeachCoreDBContext>()
         .GetUsersByCompanyID(User.CompanyID())
-        .Select(u => new UMUser { ID = u.ID, Username = u.UserName, Email = u.EmailAddress }));
+        .Select(u => new UMUser { ID = u.ID, Username = u.UserName }));
 }

@@ -8,7 +8,6 @@ namespace Peach.Core.Services
     public class PageExtensionModel<TController> where TController : Controller
     {
         public IPageExtension<TController> ExtensionInstance { get; set; } = null!;
-        public string Action { get; set; } = null!;
         public string PartialViewName { get; set; } = null!;
     }
 
@@ -25,7 +24,7 @@ namespace Peach.Core.Services
             where TController : Controller
             => _services.GetServices<IPageExtension<TController>>()
                 .Where(e => e.Actions.Contains(action, StringComparer.OrdinalIgnoreCase))
-                .Select(e => new PageExtensionModel<TController> { ExtensionInstance = e, Action = action, PartialViewName = e.PartialViewName })
+                .Select(e => new PageExtensionModel<TController> { ExtensionInstance = e, PartialViewName = e.PartialViewName })
                 .ToList();
     }
 }

@@ -53,14 +53,10 @@ namespace PeachClassFramwork.Core
             var type = Nullable.GetUnderlyingType(column.Property.PropertyType) ?? column.Property.PropertyType;
             if (type == typeof(string)) return (column.IsUnicode ? "nvarchar" : "varchar", column.Length ?? -1);
             if (type == typeof(byte[])) return ("varbinary", -1);
-            if (type == typeof(int) || type.IsEnum) return ("int", null);
+            if (type == typeof(int)) return ("int", null);
             if (type == typeof(long)) return ("bigint", null);
-            if (type == typeof(short)) return ("smallint", null);
             if (type == typeof(bool)) return ("bit", null);
             if (type == typeof(DateTime)) return ("datetime", null);
-            if (type == typeof(decimal)) return ("decimal(18, 4)", null);
-            if (type == typeof(double)) return ("float", null);
-            if (type == typeof(Guid)) return ("uniqueidentifier", null);
             throw new NotSupportedException($"{column.Property.DeclaringType?.Name}.{column.Name}: no SQL type for {type.Name}.");
         }
     }

@@ -69,17 +69,12 @@ namespace PeachEntityFramework.JQueryDataTables
             return model.Length < 0 ? result : result.Take(model.Length);
         }
 
-        /// <summary>
-        /// Case-insensitive match of the search text against the searchable columns, or against every
-        /// property when the grid names none.
-        /// </summary>
+        /// <summary>Case-insensitive match of the search text against the searchable columns.</summary>
         private static IEnumerable<T> Filter<T>(IEnumerable<T> rows, JqdtParams model)
         {
             var text = model.Search?.Value;
             if (string.IsNullOrWhiteSpace(text)) return rows;
-            var properties = model.Columns.Count == 0
-                ? typeof(T).GetProperties().ToList()
-                : model.Columns.Where(c => c.Searchable).Select(c => Property<T>(c.Data)).Where(p => p != null).ToList()!;
+            var properties = model.Columns.Where(c => c.Searchable).Select(c => Property<T>(c.Data)).Where(p => p != null).ToList();
             return rows.Where(row => properties.Any(p =>
                 Convert.ToString(p!.GetValue(row), CultureInfo.InvariantCulture)?.Contains(text, StringComparison.OrdinalIgnoreCase) == true));
         }

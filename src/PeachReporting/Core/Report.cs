@@ -29,7 +29,6 @@ public class Report
         this.type = type;
         AssemblyName = data.ReportName;
         Title = data.ReportTitle;
-        Name = data.ReportName;
         Description = data.ReportDescription;
         GroupName = data.GroupName;
         ShowInReportList = data.ShowInReportList;
@@ -43,7 +42,6 @@ public class Report
     /// </summary>
     public string AssemblyName { get; }
     public string Title { get; }
-    public string Name { get; }
     public string Description { get; }
     public string GroupName { get; }
     public bool ShowInReportList { get; }

@@ -1,6 +1,6 @@
 namespace Peach.Core.Models.Navigation
 {
-    /// <summary>One entry of the main menu; an entry with Children is a heading over them.</summary>
+    /// <summary>One entry of the main menu.</summary>
     public class MenuItem
     {
         public string Title { get; set; }
@@ -9,6 +9,5 @@ namespace Peach.Core.Models.Navigation
         public string? Icon { get; set; }
         /// <summary>Lower comes first.</summary>
         public int Order { get; set; }
-        public List<MenuItem> Children { get; set; } = new();
     }
 }

@@ -19,15 +19,11 @@ public class KpiModule
 {
     public KpiModule(KPIData kpi, string typeName)
     {
-        TypeName = typeName;
         Id = typeName.Replace(".", "_");
         Title = string.IsNullOrEmpty(kpi.Title) ? typeName.Split('.').Last() : kpi.Title;
-        KpiType = kpi.KpiType;
     }
 
     /// <summary>The widget id: the type name with '_' for '.'.</summary>
     public string Id { get; }
-    public string TypeName { get; }
     public string Title { get; }
-    public KpiTypes KpiType { get; }
 }

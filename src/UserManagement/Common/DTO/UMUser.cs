@@ -5,5 +5,4 @@ public class UMUser
 {
     public int ID { get; set; }
     public string Username { get; set; }
-    public string? Email { get; set; }
 }

@@ -52,9 +52,7 @@ namespace PeachEntityFramework.ContextGenerator.Core.ExtensionClasses
             var target = Nullable.GetUnderlyingType(column.Property.PropertyType) ?? column.Property.PropertyType;
             if (target.IsInstanceOfType(value)) return value;
             if (target == typeof(DateTime) && value is string text) return DateTime.Parse(text, CultureInfo.InvariantCulture);
-            if (target == typeof(Guid)) return Guid.Parse(value.ToString()!);
             if (target == typeof(bool) && value is string flag) return flag == "1" || bool.Parse(flag);
-            if (target.IsEnum) return Enum.ToObject(target, value);
             return Convert.ChangeType(value, target, CultureInfo.InvariantCulture);
         }
     }

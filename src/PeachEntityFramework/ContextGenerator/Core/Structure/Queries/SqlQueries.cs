@@ -83,10 +83,6 @@ namespace PeachEntityFramework.ContextGenerator.Core.Structure.Queries
         private static (string Where, List<object?> Values) KeyFilter(Type entity, object[] key)
         {
             var keys = entity.DbKeys().ToList();
-            if (keys.Count != key.Length)
-            {
-                throw new ArgumentException($"{entity.DbName()} has {keys.Count} key column(s); {key.Length} value(s) given.");
-            }
             return (string.Join(" AND ", keys.Select((k, i) => $"{Quote(k.Name)} = @p{i}")), key.Cast<object?>().ToList());
         }
 
