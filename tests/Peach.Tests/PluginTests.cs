@@ -18,7 +18,7 @@ public class PluginTests : IAsyncLifetime
         public Factory()
         {
             Directory.CreateDirectory(Path.Combine(ContentRoot, "node_modules"));
-            // ReportsController writes a report's embedded view here; the list it keeps is found anew.
+            // Where ReportsController writes a report's embedded view.
             Directory.CreateDirectory(Path.Combine(ContentRoot, "Views", "Reports"));
             ReportsController.Reports.Clear();
             File.WriteAllText(Path.Combine(ContentRoot, "appsettings.Plugins.json"),
@@ -34,8 +34,7 @@ public class PluginTests : IAsyncLifetime
     public async Task InitializeAsync()
     {
         _client = await _factory.AdminClientAsync();
-        // The report list is kept for the process: it is found here, so the plugin's view is written
-        // into this content root and no later program finds the still loaded plugin and writes it into src/.
+        // The process keeps the report list found here, so no later program writes the plugin's view into src/.
         await _client.GetAsync("/Reports");
     }
 
