@@ -64,10 +64,6 @@ public class PeachFactory : WebApplicationFactory<Program>
     public async Task<HttpResponseMessage> SignInAsync(HttpClient client, string email = AdminEmail, string password = AdminPassword) =>
         await PostFormAsync(client, "/Account/Login", new() { ["Email"] = email, ["Password"] = password });
 
-    /// <summary>The cookies (name=value) that signing in as the administrator sets.</summary>
-    public async Task<IEnumerable<string>> SignInResponseCookiesAsync() =>
-        (await SignInAsync(NewClient())).Headers.GetValues("Set-Cookie").Select(c => c.Split(';')[0]);
-
     /// <summary>A client signed in as the administrator of a freshly installed system.</summary>
     public async Task<HttpClient> AdminClientAsync()
     {
@@ -89,7 +85,7 @@ public class PeachFactory : WebApplicationFactory<Program>
     /// </summary>
     public async Task<HubConnection> AdminHubAsync<THub>(string path, Func<IHubClients, IClientProxy> target) where THub : Hub
     {
-        var cookies = string.Join("; ", await SignInResponseCookiesAsync());
+        var cookies = string.Join("; ", (await SignInAsync(NewClient())).Headers.GetValues("Set-Cookie").Select(c => c.Split(';')[0]));
         var hub = new HubConnectionBuilder()
             .WithUrl(new Uri(Server.BaseAddress, path), o =>
             {
