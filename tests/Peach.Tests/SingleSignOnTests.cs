@@ -1,5 +1,4 @@
 using System.Net;
-using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -102,7 +101,7 @@ public class SingleSignOnTests : IAsyncLifetime
         Assert.Equal(2, _factory.Context.AuditTrails.Count(a => a.Page == "Login"));
 
         // With two-factor sign-in on, the provider's sign-in is finished with the authenticator's code.
-        var key = Regex.Match(await _admin.GetStringAsync("/Account/EnableAuthenticator"), "<kbd id=\"sharedKey\">([A-Z2-7]+)</kbd>").Groups[1].Value;
+        var key = await StrongCredentialTests.AuthenticatorKeyAsync(_admin);
         await PeachFactory.PostFormAsync(_admin, "/Account/EnableAuthenticator", new() { ["code"] = StrongCredentialTests.Totp(key) });
         var twoFactor = Client();
         var challenged = await ThroughProviderAsync(twoFactor,

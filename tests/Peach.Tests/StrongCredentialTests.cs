@@ -45,6 +45,10 @@ public class StrongCredentialTests : IAsyncLifetime
         return ((BinaryPrimitives.ReadInt32BigEndian(hash.AsSpan(offset)) & 0x7fffffff) % 1_000_000).ToString("D6");
     }
 
+    /// <summary>The shared key the authenticator page shows the signed-in user.</summary>
+    internal static async Task<string> AuthenticatorKeyAsync(HttpClient client) =>
+        Regex.Match(await client.GetStringAsync("/Account/EnableAuthenticator"), "<kbd id=\"sharedKey\">([A-Z2-7]+)</kbd>").Groups[1].Value;
+
     private static async Task<HttpResponseMessage> PostJsonAsync(HttpClient client, string url, object? body, string tokenPage)
     {
         var request = new HttpRequestMessage(HttpMethod.Post, url) { Content = JsonContent.Create(body) };
@@ -64,7 +68,7 @@ public class StrongCredentialTests : IAsyncLifetime
         api.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
         Assert.Equal(HttpStatusCode.Forbidden, (await client.SendAsync(api)).StatusCode);
 
-        var key = Regex.Match(await client.GetStringAsync("/Account/EnableAuthenticator"), "<kbd id=\"sharedKey\">([A-Z2-7]+)</kbd>").Groups[1].Value;
+        var key = await AuthenticatorKeyAsync(client);
         var wrong = await PeachFactory.PostFormAsync(client, "/Account/EnableAuthenticator", new() { ["code"] = "000000" });
         Assert.Contains("That code is not right.", await wrong.Content.ReadAsStringAsync());
         var enabled = await PeachFactory.PostFormAsync(client, "/Account/EnableAuthenticator", new() { ["code"] = Totp(key) });
