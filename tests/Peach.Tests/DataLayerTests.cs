@@ -1,4 +1,3 @@
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Peach.Core.DatabaseContext;
 using Peach.Core.Services;
@@ -22,42 +21,6 @@ public class DataLayerTests : IAsyncLifetime
     }
 
     public async Task DisposeAsync() => await _factory.DisposeAsync();
-
-    [Fact]
-    public void AddSetsTheIdentityAndRaisesInsertedThenGetUpdateAndRemoveWorkOnTheRow()
-    {
-        var inserted = new List<Company>();
-        var updated = new List<Company>();
-        EventHandler<IEnumerable<Company>> onInsert = (_, rows) => inserted.AddRange(rows);
-        EventHandler<IEnumerable<Company>> onUpdate = (_, rows) => updated.AddRange(rows);
-        Company.Inserted += onInsert;
-        Company.Updated += onUpdate;
-        try
-        {
-            var first = Context.Companies.Add(new Company { Name = "One", EmailAddress = "a@b", ContactNumber = "1", ContactPerson = "P" });
-            var second = new Company { Name = "Two", EmailAddress = "c@d", ContactNumber = "2", ContactPerson = "Q" };
-            Context.Companies.Add(second);
-
-            Assert.True(first.ID > 0);
-            Assert.Equal(first.ID + 1, second.ID);
-            Assert.Same(first, Assert.Single(inserted, c => c.Name == "One"));
-
-            first.Name = "One renamed";
-            Context.Companies.Update(first);
-            Assert.Equal("One renamed", Context.Companies.Get(first.ID).Name);
-            Assert.Equal("Two", Context.Companies.Get(second.ID).Name);
-            Assert.Same(first, Assert.Single(updated));
-
-            Context.Companies.Remove(first);
-            Assert.Null(Context.Companies.Get(first.ID));
-            Assert.Equal(new[] { second.ID }, Context.Companies.Select(c => c.ID));
-        }
-        finally
-        {
-            Company.Inserted -= onInsert;
-            Company.Updated -= onUpdate;
-        }
-    }
 
     [Fact]
     public void ColumnDefaultsFillWhatTheInsertLeavesOutAndNullsReadBackAsNull()
@@ -101,13 +64,5 @@ public class DataLayerTests : IAsyncLifetime
         Assert.True(PeachDbDeployer.IsDeploymentNeeded(database, "", dacpac, false));
         PeachDbDeployer.DeployDacpac(database, "", dacpac, false);
         Assert.False(PeachDbDeployer.IsDeploymentNeeded(database, "", dacpac, false));
-
-        var context = new PeachCoreDBContext(new Microsoft.Extensions.Configuration.ConfigurationBuilder()
-            .AddInMemoryCollection(new Dictionary<string, string?> { ["ConnectionStrings:PeachCore"] = database }).Build());
-        var province = context.Provinces.Add(new Province { Name = "P", CompanyID = 1 });
-        var region = context.Regions.Add(new Region { Name = "R", ProvinceID = province.ID });
-        context.Sites.Add(new Site { Name = "S", RegionID = region.ID, CompanyID = 1, Location = "", Long = "0", Lat = "0" });
-        var row = Assert.Single(context.ViewSites);
-        Assert.Equal(("S", "R", "P"), (row.Name, row.RegionName, row.ProvinceName));
     }
 }

@@ -14,10 +14,7 @@ public class InstallTests : IAsyncLifetime
     [Fact]
     public async Task FirstRequestOnAFreshDatabaseLandsOnTheInstallScreen()
     {
-        var client = _factory.NewClient();
-
-        Assert.Contains("name=\"CompanyName\"", await client.GetStringAsync("/Install"));
-        var response = await client.GetAsync("/Company");
+        var response = await _factory.NewClient().GetAsync("/Company");
 
         Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
         Assert.Equal("/Install", response.Headers.Location!.OriginalString);

@@ -64,10 +64,10 @@ public class PeachFactory : WebApplicationFactory<Program>
     public async Task<HttpResponseMessage> SignInAsync(HttpClient client, string email = AdminEmail, string password = AdminPassword) =>
         await PostFormAsync(client, "/Account/Login", new() { ["Email"] = email, ["Password"] = password });
 
-    /// <summary>A client signed in as the administrator of a freshly installed system.</summary>
-    public async Task<HttpClient> AdminClientAsync()
+    /// <summary>A client (a new one unless given) signed in as the administrator of a freshly installed system.</summary>
+    public async Task<HttpClient> AdminClientAsync(HttpClient? client = null)
     {
-        var client = NewClient();
+        client ??= NewClient();
         // The first request deploys the schema.
         await client.GetAsync("/");
         if (!Context.Users.Any())

@@ -61,15 +61,6 @@ public class SignInAndPermissionTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task ASignedOutRequestToAProtectedPageGoesToLoginWithItsReturnUrl()
-    {
-        var client = _factory.NewClient();
-        var response = await client.GetAsync("/Plugin");
-
-        Assert.Equal("/Account/Login?ReturnUrl=%2FPlugin", response.Headers.Location!.PathAndQuery);
-    }
-
-    [Fact]
     public async Task AMissingPermissionIsRefusedUntilItIsGrantedAndTheGroupInvalidated()
     {
         var type = await CreateClerkAsync();

@@ -17,7 +17,7 @@ public class SingleSignOnTests : IAsyncLifetime
     {
         _provider = await PeachFactory.StartStandInAsync(OidcProviderHost.Map);
         // Sign-in cookies of the external flow are secure, so the portal is reached over https.
-        _admin = await SignedInAsync(Client());
+        _admin = await _factory.AdminClientAsync(Client());
     }
 
     public async Task DisposeAsync()
@@ -27,14 +27,6 @@ public class SingleSignOnTests : IAsyncLifetime
     }
 
     private HttpClient Client() => _factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false, BaseAddress = new Uri("https://localhost") });
-
-    private async Task<HttpClient> SignedInAsync(HttpClient client)
-    {
-        await client.GetAsync("/");
-        if (!_factory.Context.Users.Any()) await _factory.InstallAsync(client);
-        await _factory.SignInAsync(client);
-        return client;
-    }
 
     private static Dictionary<string, string> Provider(string scheme, string authority) => new()
     {
