@@ -57,15 +57,7 @@ public class InstallTests : IAsyncLifetime
     [InlineData("Acme", "weak", "Passwords must be at least")]
     public async Task AnEmptyFieldOrAWeakPasswordIsShownOnTheFormAndNothingIsWritten(string companyName, string password, string message)
     {
-        var client = _factory.NewClient();
-
-        var response = await PeachFactory.PostFormAsync(client, "/Install", new()
-        {
-            ["CompanyName"] = companyName,
-            ["PhoneNumber"] = "0123456789",
-            ["AdminEmail"] = PeachFactory.AdminEmail,
-            ["Password"] = password,
-        });
+        var response = await _factory.InstallAsync(_factory.NewClient(), companyName, password);
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Contains(message, await response.Content.ReadAsStringAsync());

@@ -39,7 +39,7 @@ public class PeachFactory : WebApplicationFactory<Program>
 
     public IPeachCoreDBContext Context => Services.GetRequiredService<IPeachCoreDBContext>();
 
-    public HttpClient NewClient() => CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+    public HttpClient NewClient(string address = "http://localhost") => CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false, BaseAddress = new Uri(address) });
 
     /// <summary>GETs the form page, then posts the fields with the page's antiforgery token.</summary>
     public static async Task<HttpResponseMessage> PostFormAsync(HttpClient client, string formUrl, Dictionary<string, string> fields, string? postUrl = null)
@@ -52,10 +52,10 @@ public class PeachFactory : WebApplicationFactory<Program>
     public static async Task<string> TokenAsync(HttpClient client, string url) =>
         Regex.Match(await client.GetStringAsync(url), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
 
-    public async Task<HttpResponseMessage> InstallAsync(HttpClient client, string password = AdminPassword) =>
+    public async Task<HttpResponseMessage> InstallAsync(HttpClient client, string companyName = "Acme", string password = AdminPassword) =>
         await PostFormAsync(client, "/Install", new()
         {
-            ["CompanyName"] = "Acme",
+            ["CompanyName"] = companyName,
             ["PhoneNumber"] = "0123456789",
             ["AdminEmail"] = AdminEmail,
             ["Password"] = password,
@@ -64,7 +64,7 @@ public class PeachFactory : WebApplicationFactory<Program>
     public async Task<HttpResponseMessage> SignInAsync(HttpClient client, string email = AdminEmail, string password = AdminPassword) =>
         await PostFormAsync(client, "/Account/Login", new() { ["Email"] = email, ["Password"] = password });
 
-    /// <summary>A client (a new one unless given) signed in as the administrator of a freshly installed system.</summary>
+    /// <summary>A client signed in as the administrator of a freshly installed system.</summary>
     public async Task<HttpClient> AdminClientAsync(HttpClient? client = null)
     {
         client ??= NewClient();

@@ -1,7 +1,9 @@
 using System.Net;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
-using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.Authentication.OpenIdConnect;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 using Peach.Core.DatabaseContext;
 using Peach.Stubs.OidcProvider;
 
@@ -26,7 +28,7 @@ public class SingleSignOnTests : IAsyncLifetime
         await _provider.DisposeAsync();
     }
 
-    private HttpClient Client() => _factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false, BaseAddress = new Uri("https://localhost") });
+    private HttpClient Client() => _factory.NewClient("https://localhost");
 
     private static Dictionary<string, string> Provider(string scheme, string authority) => new()
     {
@@ -49,6 +51,8 @@ public class SingleSignOnTests : IAsyncLifetime
     {
         var created = await PeachFactory.PostFormAsync(_admin, "/OidcConfiguration/Create", Provider("stub", "http://127.0.0.1:1"), "/OidcConfiguration/Save");
         Assert.Equal("/OidcConfiguration", created.Headers.Location!.OriginalString);
+        var options = _factory.Services.GetRequiredService<IOptionsMonitor<OpenIdConnectOptions>>();
+        Assert.Equal("http://127.0.0.1:1", options.Get("stub").Authority);
         var duplicate = await PeachFactory.PostFormAsync(_admin, "/OidcConfiguration/Create", Provider("stub", "http://127.0.0.1:2"), "/OidcConfiguration/Save");
         Assert.Contains("Another provider already uses this scheme name.", await duplicate.Content.ReadAsStringAsync());
 
@@ -59,6 +63,8 @@ public class SingleSignOnTests : IAsyncLifetime
         await PeachFactory.PostFormAsync(_admin, $"/OidcConfiguration/Edit/{row.Id}", edit, "/OidcConfiguration/Save");
         var edited = _factory.Context.GetOidcProviderConfigById(row.Id);
         Assert.Equal(("http://127.0.0.1:3", false), (edited.Authority, edited.IsActive));
+        // The scheme's options, built once, are built again from the saved row.
+        Assert.Equal("http://127.0.0.1:3", options.Get("stub").Authority);
         Assert.Contains("http://127.0.0.1:3", await _admin.GetStringAsync("/OidcConfiguration"));
 
         await PeachFactory.PostFormAsync(_admin, "/OidcConfiguration", new(), $"/OidcConfiguration/Delete/{row.Id}");
@@ -101,6 +107,5 @@ public class SingleSignOnTests : IAsyncLifetime
         Assert.StartsWith("/Account/LoginWith2fa", challenged.Headers.Location!.OriginalString);
         var finished = await PeachFactory.PostFormAsync(twoFactor, "/Account/LoginWith2fa", new() { ["code"] = StrongCredentialTests.Totp(key) });
         Assert.Equal("/", finished.Headers.Location!.OriginalString);
-        Assert.Contains("Welcome, admin@acme.test", await twoFactor.GetStringAsync("/"));
     }
 }

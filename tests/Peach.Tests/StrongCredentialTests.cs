@@ -8,7 +8,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Text.RegularExpressions;
-using Microsoft.AspNetCore.Mvc.Testing;
 
 namespace Peach.Tests;
 
@@ -28,7 +27,7 @@ public class StrongCredentialTests : IAsyncLifetime
     /// <summary>A browser: over https (passkeys need a secure origin), asking for HTML.</summary>
     private HttpClient Browser()
     {
-        var client = _factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false, BaseAddress = new Uri("https://localhost") });
+        var client = _factory.NewClient("https://localhost");
         client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("text/html"));
         return client;
     }
