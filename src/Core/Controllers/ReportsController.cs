@@ -539,9 +539,9 @@ public class ReportsController : Controller
 
             using var page = await browser.NewPageAsync();
 
-            await page.SetContentAsync(bodyHtml, new PuppeteerSharp.NavigationOptions
+            await page.SetContentAsync(bodyHtml, new PuppeteerSharp.SetContentOptions
             {
-                WaitUntil = [PuppeteerSharp.WaitUntilNavigation.Networkidle0]
+                WaitUntil = [PuppeteerSharp.WaitUntilNavigation.Load]
             });
 
             return await page.PdfDataAsync(new PuppeteerSharp.PdfOptions
