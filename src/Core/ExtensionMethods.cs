@@ -37,7 +37,7 @@ namespace Peach.Core
         /// the cookie; without the sign-in it would last only for this request. Identities that are
         /// not claims-based are left untouched.
         /// </summary>
-        public static async void AddUpdateClaim(this HttpContext context, string key, string value)
+        public static async Task AddUpdateClaim(this HttpContext context, string key, string value)
         {
             var identity = context.User.Identity as ClaimsIdentity;
             if (identity == null)

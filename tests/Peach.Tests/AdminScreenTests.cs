@@ -125,6 +125,19 @@ public class UserTypeScreenTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task EditingAUserTypeKeepsItsPermissions()
+    {
+        var clerk = _factory.Context.UserTypes.Add(new UserType { Name = "Clerk", AccessRight = "[\"Core.Company.View\"]", CompanyID = 1 });
+
+        var response = await PeachFactory.PostFormAsync(_client, $"/UserTypes/Edit/{clerk.ID}",
+            new() { ["ID"] = clerk.ID.ToString(), ["Name"] = "Clerks", ["Force2FA"] = "false", ["AccessRight"] = "[\"Not.A.Permission\"]" }, "/UserTypes/Edit");
+
+        Assert.Equal("/UserTypes", response.Headers.Location!.OriginalString);
+        var saved = _factory.Context.GetUserTypeByID(clerk.ID);
+        Assert.Equal(("Clerks", "[\"Core.Company.View\"]"), (saved.Name, saved.AccessRight));
+    }
+
+    [Fact]
     public async Task AUserTypeOfAnotherCompanyCannotBeOpened()
     {
         var other = _factory.Context.UserTypes.Add(new UserType { Name = "Foreign", AccessRight = "[]", CompanyID = 99 });

@@ -86,6 +86,8 @@ public class DashboardTests : IAsyncLifetime
         Assert.Contains(">North</div>", views[$"{BannerId}--1"]);
         Assert.Contains(">South</div>", views[$"{BannerId}--2"]);
         Assert.Equal("[{\"key\":\"Region\",\"value\":\"West\"}]", await _client.GetStringAsync($"/Dashboard/GetConfig/{BannerId}?Region=West"));
+        // A setting that a request leaves out keeps its default, not the last request's value.
+        Assert.Equal("[{\"key\":\"Region\",\"value\":\"All\"}]", await _client.GetStringAsync($"/Dashboard/GetConfig/{BannerId}"));
         Assert.Equal(HttpStatusCode.NotFound, (await _client.GetAsync("/Dashboard/GetKPIView/Peach_Tests_Nothing")).StatusCode);
         Assert.StartsWith("/Account/AccessDenied", (await _client.GetAsync($"/Dashboard/GetKPIView/{RestrictedId}")).Headers.Location!.PathAndQuery);
     }

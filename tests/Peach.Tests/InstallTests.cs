@@ -53,15 +53,19 @@ public class InstallTests : IAsyncLifetime
     }
 
     [Theory]
-    [InlineData("", "Str0ng!Pass", "Company name is required.")]
-    [InlineData("Acme", "weak", "Passwords must be at least")]
-    public async Task AnEmptyFieldOrAWeakPasswordIsShownOnTheFormAndNothingIsWritten(string companyName, string password, string message)
+    [InlineData("", "Str0ng!Pass", PeachFactory.AdminEmail, "Company name is required.")]
+    [InlineData("Acme", "weak", PeachFactory.AdminEmail, "Passwords must be at least")]
+    // Identity refuses this user name only once the company and its site are written.
+    [InlineData("Acme", "Str0ng!Pass", "o'brien@acme.test", "is invalid, can only contain letters or digits.")]
+    public async Task AnEmptyFieldAWeakPasswordOrARefusedUserNameIsShownOnTheFormAndNothingIsWritten(string companyName, string password, string adminEmail, string message)
     {
-        var response = await _factory.InstallAsync(_factory.NewClient(), companyName, password);
+        var response = await _factory.InstallAsync(_factory.NewClient(), companyName, password, adminEmail);
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Contains(message, await response.Content.ReadAsStringAsync());
         Assert.Empty(_factory.Context.Companies);
+        Assert.Empty(_factory.Context.Sites);
+        Assert.Empty(_factory.Context.UserTypes);
         Assert.Empty(_factory.Context.Users);
     }
 }

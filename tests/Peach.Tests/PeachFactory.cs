@@ -52,12 +52,12 @@ public class PeachFactory : WebApplicationFactory<Program>
     public static async Task<string> TokenAsync(HttpClient client, string url) =>
         Regex.Match(await client.GetStringAsync(url), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
 
-    public async Task<HttpResponseMessage> InstallAsync(HttpClient client, string companyName = "Acme", string password = AdminPassword) =>
+    public async Task<HttpResponseMessage> InstallAsync(HttpClient client, string companyName = "Acme", string password = AdminPassword, string adminEmail = AdminEmail) =>
         await PostFormAsync(client, "/Install", new()
         {
             ["CompanyName"] = companyName,
             ["PhoneNumber"] = "0123456789",
-            ["AdminEmail"] = AdminEmail,
+            ["AdminEmail"] = adminEmail,
             ["Password"] = password,
         });
 

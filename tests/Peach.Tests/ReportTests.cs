@@ -70,6 +70,7 @@ public class ReportTests : IAsyncLifetime
     public async Task DisposeAsync()
     {
         await _factory.DisposeAsync();
+        await _chrome.StopAsync();
         await _chrome.DisposeAsync();
     }
 
@@ -98,6 +99,7 @@ public class ReportTests : IAsyncLifetime
         Assert.Equal("application/pdf", pdf.Content.Headers.ContentType!.MediaType);
         Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(await pdf.Content.ReadAsByteArrayAsync(), 0, 4));
 
+        // The Chrome stand-in is one shared browser, as a remote Chrome is: a PDF must leave it open for the next.
         var file = await client.GetAsync($"/Reports/PDFFile?ReportName={LoginAudit}&FromDate={today}&ToDate={today}");
         Assert.Equal("Login Audit Report.pdf", file.Content.Headers.ContentDisposition!.FileName?.Trim('"'));
         Assert.Contains(PeachFactory.AdminEmail, await client.GetStringAsync("/Reports/DisplayReport" + filters));
@@ -138,5 +140,8 @@ public class ReportTests : IAsyncLifetime
         string Users(string html) => string.Join(",", System.Text.RegularExpressions.Regex.Matches(html, @"<td>(\w+)@acme.test").Select(m => m.Groups[1].Value));
         Assert.Equal("admin,reader", Users(await admin.GetStringAsync($"/Reports/HtmlReport?FromDate={today}&ToDate={today}&orderProperty=Name&orderType=1")));
         Assert.Equal("reader,admin", Users(await admin.GetStringAsync($"/Reports/HtmlReport?FromDate={today}&ToDate={today}&orderProperty=Name&orderType=2")));
+        // A row whose column is empty sorts before the others.
+        var rows = new[] { "b", null, "a", "c" }.Select(n => new Peach.Core.Views.Reports.LoginAuditReportModel { Name = n! }).ToList();
+        Assert.Equal(new[] { null, "a", "b", "c" }, Peach.Core.Controllers.Test.SortList(rows, "Name", true).Select(r => r.Name));
     }
 }

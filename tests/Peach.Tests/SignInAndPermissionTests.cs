@@ -81,6 +81,19 @@ public class SignInAndPermissionTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task AUserWhoMayOnlyViewCompaniesCannotCreateOrChangeOne()
+    {
+        await CreateClerkAsync("Core.Company.View");
+        var client = _factory.NewClient();
+        await _factory.SignInAsync(client, "clerk@acme.test");
+        var fields = new Dictionary<string, string> { ["ID"] = "1", ["Name"] = "Changed" };
+
+        Assert.StartsWith("/Account/AccessDenied", (await PeachFactory.PostFormAsync(client, "/Company/Edit/1", fields, "/Company/Edit")).Headers.Location!.PathAndQuery);
+        Assert.StartsWith("/Account/AccessDenied", (await PeachFactory.PostFormAsync(client, "/Company/Create", fields)).Headers.Location!.PathAndQuery);
+        Assert.Equal("Acme", Assert.Single(_factory.Context.Companies).Name);
+    }
+
+    [Fact]
     public async Task TheMenuListsOnlyTheScreensTheUserMayOpen()
     {
         await CreateClerkAsync("Core.Company.Edit");

@@ -18,9 +18,9 @@ namespace Peach.Core.Auth;
 public class PeachSecurityStampValidator : SecurityStampValidator<ApplicationUser>
 {
 	/// <summary>
-	/// Principal marker for support impersonation, read by ValidateAsync so
-	/// impersonation sessions skip security-stamp revalidation while normal
-	/// sessions keep the regular revalidation.
+	/// Principal marker for support impersonation. Impersonation sessions are
+	/// revalidated like any other, so a stamp rotation on the target account
+	/// ends them.
 	/// </summary>
 	public const string ImpersonationClaimType = "IsImpersonating";
 
@@ -31,15 +31,8 @@ public class PeachSecurityStampValidator : SecurityStampValidator<ApplicationUse
 	{
 	}
 
-	/// <summary>
-	/// Impersonation sessions are support tooling — skip revalidation so a
-	/// stamp rotation cannot end a live assisted session.
-	/// </summary>
 	public override Task ValidateAsync(CookieValidatePrincipalContext context)
 	{
-		if (IsImpersonating(context.Principal))
-			return Task.CompletedTask;
-
 		return base.ValidateAsync(context);
 	}
 

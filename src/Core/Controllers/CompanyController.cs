@@ -44,6 +44,7 @@ namespace Peach.Core.Controllers
         }
 
         [HttpPost]
+        [HasPermission(CorePermissions.EditCompany)]
         public ActionResult Create(Company model)
         {
             _logger.Information($"initiated creation of a new company: '{model.Name}'.");
@@ -89,6 +90,7 @@ namespace Peach.Core.Controllers
         /// <param name="formData">The posted form data.</param>
         /// <returns></returns>
         [HttpPost]
+        [HasPermission(CorePermissions.EditCompany)]
         public ActionResult Edit(IFormCollection formData)
         {
             var obj = new JObject();

@@ -82,12 +82,10 @@ namespace Peach.Core.Controllers
             {
                 ModelState.AddModelError("ClientId", this.PeachText()["OidcConfiguration.ClientIdRequired"]);
             }
-            if (model.Id == 0)
+            // Another provider's scheme name is refused on create and on edit alike.
+            if (_context.OidcProviderConfigs.Any(x => x.SchemeName == model.SchemeName && x.Id != model.Id))
             {
-                if (_context.OidcProviderConfigs.Any(x => x.SchemeName == model.SchemeName))
-                {
-                    ModelState.AddModelError("SchemeName", this.PeachText()["OidcConfiguration.SchemeInUse"]);
-                }
+                ModelState.AddModelError("SchemeName", this.PeachText()["OidcConfiguration.SchemeInUse"]);
             }
             // On failure the posted model is shown again, so the user keeps what they typed.
             if (!ModelState.IsValid)

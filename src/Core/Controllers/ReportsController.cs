@@ -33,6 +33,7 @@ public class ReportsController : Controller
 {
 
     public static List<PeachReporting.Core.Report> Reports = new List<PeachReporting.Core.Report>();
+    private static readonly object ReportsLock = new object();
 
     private readonly IWebHostEnvironment _webHostEnvironment;
     private IRazorViewEngine _viewEngine;
@@ -48,6 +49,8 @@ public class ReportsController : Controller
         _tempDataProvider = tempDataProvider;
         _configuration = configuration;
         _serviceProvider = serviceProvider;
+        // One constructor at a time fills the shared list and writes the report views.
+        lock (ReportsLock)
         if (!Reports.Any())
         {
             Reports = new List<PeachReporting.Core.Report>();
@@ -93,7 +96,8 @@ public class ReportsController : Controller
                 var vifilebody = report.GetType().Assembly.GetManifestResourceNames().FirstOrDefault(x => x.Contains(viewname));
                 if (vifilebody != null)
                 {
-                    var resourceStream = new System.IO.StreamReader(report.GetType().Assembly.GetManifestResourceStream(vifilebody)).ReadToEnd();
+                    using var viewReader = new System.IO.StreamReader(report.GetType().Assembly.GetManifestResourceStream(vifilebody));
+                    var resourceStream = viewReader.ReadToEnd();
                     System.IO.File.WriteAllText(_webHostEnvironment.ContentRootPath + "/Views/Reports/" + viewname, resourceStream);
                 }
             }
@@ -249,7 +253,7 @@ public class ReportsController : Controller
     {
         // Get the Filters from Session as they need to combine.
         var Filters = new Dictionary<string, string>(); ;
-        Filters = JsonConvert.DeserializeObject<Dictionary<string, string>>(httpContextAccessor.HttpContext.Session.GetString("ReportFilters"));
+        Filters = JsonConvert.DeserializeObject<Dictionary<string, string>>(httpContextAccessor.HttpContext.Session.GetString("ReportFilters") ?? "{}");
 
         Filters[FieldName] = Value;
         httpContextAccessor.HttpContext.Session.SetString("ReportFilters", JsonConvert.SerializeObject(Filters));
@@ -288,7 +292,7 @@ public class ReportsController : Controller
         var htmlDoc = new HtmlDocument();
         htmlDoc.LoadHtml(ReportInnerHtml);
 
-        var ExcelReport = new ExcelPackage();
+        using var ExcelReport = new ExcelPackage();
 
         int startRow = 2;
 
@@ -324,10 +328,6 @@ public class ReportsController : Controller
                     for (int j = 0; j < headerCells.Length; j++)
                     {
                         var headerAtt = headerCells[j].Attributes["colspan"];
-                        if (headerAtt != null)
-                        {
-                            headeroffset = headeroffset + (int.Parse(headerAtt.Value) - 1);
-                        }
                         var text = WebUtility.HtmlDecode(headerCells[j].InnerText).Replace("\r\n", "").Trim();
                         Worksheet.Cells[startRow, 1 + j + headeroffset].Value = text;
                         if (tr.ParentNode.Name == "thead" || tr.ParentNode.Name == "tfoot")
@@ -335,6 +335,11 @@ public class ReportsController : Controller
                             Worksheet.Cells[startRow, 1 + j + headeroffset].Style.Font.Bold = true;
                             Worksheet.Cells[startRow, 1 + j + headeroffset].Style.Border.Top.Style = OfficeOpenXml.Style.ExcelBorderStyle.Thin;
 
+                        }
+                        // A spanning cell moves the cells after it, not itself.
+                        if (headerAtt != null)
+                        {
+                            headeroffset = headeroffset + (int.Parse(headerAtt.Value) - 1);
                         }
                     }
                     startRow++;
@@ -426,7 +431,7 @@ public class ReportsController : Controller
                   $"</div>";
 
         ViewData["IsPdf"] = true;
-        string? bodyHtml = ViewToString("Reports/" + modclass1.ReportName, modclass);
+        string? bodyHtml = ViewToString("Reports/" + modclass1.ReportName, modclass, true);
 
         var pdfBytes = await RenderPdf(bodyHtml, headerHtml, footerHtml, modclass1._Orientation);
 
@@ -467,7 +472,7 @@ public class ReportsController : Controller
                   $"</div>";
 
         ViewData["IsPdf"] = true;
-        string? bodyHtml = ViewToString("Reports/" + modclass1.ReportName, modclass);
+        string? bodyHtml = ViewToString("Reports/" + modclass1.ReportName, modclass, true);
 
         var pdfBytes = await RenderPdf(bodyHtml, headerHtml, footerHtml, modclass1._Orientation);
 
@@ -533,7 +538,8 @@ public class ReportsController : Controller
                 Args = new[] { "--no-sandbox", "--disable-setuid-sandbox" }
             });
         }
-        using (browser)
+        // A connected remote Chrome is shared, so it is only disconnected; a launched one is closed.
+        try
         {
 
 
@@ -560,6 +566,17 @@ public class ReportsController : Controller
                     Right = "10mm"
                 }
             });
+        }
+        finally
+        {
+            if (chromepath != null)
+            {
+                browser.Disconnect();
+            }
+            else
+            {
+                browser.Dispose();
+            }
         }
     }
 
@@ -634,7 +651,8 @@ public class ReportsController : Controller
             }
             else
             {
-                item.SetValue(modclass, val.FirstOrDefault());
+                // Other types (nullable dates and longs, enums) are converted from the text.
+                item.SetValue(modclass, item.PropertyType.IsAssignableFrom(typeof(string)) ? val.FirstOrDefault() : System.ComponentModel.TypeDescriptor.GetConverter(item.PropertyType).ConvertFromInvariantString(val.FirstOrDefault()));
                 return " : " + item.GetValue(modclass, null)?.ToString();
             }
         }

@@ -29,7 +29,12 @@ public static class Test
 
             var y = asc ? propInfo.GetValue(b, null) : propInfo.GetValue(a, null);
 
-            // Values that are null or not IComparable compare as equal to anything.
+            // A null sorts before any value; other values that are not IComparable compare as
+            // equal to anything.
+            if (x == null)
+            {
+                return y == null ? 0 : -1;
+            }
             if (!(x is IComparable))
             {
                 return (0);

@@ -171,6 +171,8 @@ namespace Peach.Core.Controllers
             var companyId = this.User.CompanyID();
             if (_context.UserTypes.Where(x => x.ID == model.ID && x.CompanyID == companyId).Count() == 0) return NotFound();
             model.CompanyID = companyId;
+            // The permissions change only on the permissions screen, which saves grantable keys alone.
+            model.AccessRight = _context.UserTypes.Get(model.ID).AccessRight;
             var validation = _context.UserTypes.Validate(model!);
             this.ModelState.Clear();
             foreach (var entry in validation)

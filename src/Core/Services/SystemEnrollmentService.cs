@@ -270,8 +270,9 @@ namespace Peach.Core.Services
 
         /// <summary>
         /// Creates the company, a default province, region and site, the Administrator user type
-        /// and the admin user, and returns the new company ID. Identity errors are thrown with
-        /// their descriptions joined by commas.
+        /// and the admin user, and returns the new company ID. When Identity refuses the user, the
+        /// rows written before are removed and its errors are thrown with their descriptions
+        /// joined by commas.
         /// </summary>
         public async Task<int> SetupSystemAsync(
             string companyName,
@@ -368,6 +369,12 @@ namespace Peach.Core.Services
 
                 if (!result.Succeeded)
                 {
+                    // Nothing of a failed setup stays, so it can be tried again.
+                    _context.UserTypes.Remove(adminType);
+                    _context.Sites.Remove(site);
+                    _context.Regions.Remove(region);
+                    _context.Provinces.Remove(province);
+                    _context.Companies.Remove(company);
                     throw new Exception("Failed to create admin: " + string.Join(", ", result.Errors.Select(e => e.Description)));
                 }
 

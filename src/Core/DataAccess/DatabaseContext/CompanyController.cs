@@ -71,6 +71,7 @@ namespace Peach.Core.DataAccess.DatabaseContext
         /// </summary>
         /// <param name="model">The model.</param>
         [HttpPost]
+        [HasPermission(CorePermissions.EditCompany)]
         public ActionResult Create(Company model)
         {
             // Validation uses the data layer's rules on the bound model, so whatever the form
@@ -125,6 +126,7 @@ namespace Peach.Core.DataAccess.DatabaseContext
         /// </summary>
         /// <param name="model">The model.</param>
         [HttpPost]
+        [HasPermission(CorePermissions.EditCompany)]
         public ActionResult Edit(Company model)
         {
             // Same rules as Create; an id that matches no record is left to the data layer's

@@ -46,7 +46,7 @@ namespace Peach.Core.Views.Reports
             var datalist = new List<LoginAuditReportModel>();
             foreach (var datum in
                     context.AuditTrails.Where(x=>x.CompanyID == UserAuthExtentions.CompanyID(_httpContextAccessor.HttpContext.User) && x.Page== "Login")
-                    .Where(x => x.CreatedDate > FromDate && x.CreatedDate < ToDate.AddDays(1).AddMinutes(-1))
+                    .Where(x => x.CreatedDate > FromDate && x.CreatedDate < ToDate.AddDays(1))
                     .ToArray().GroupBy(x => x.Message).ToArray().ToList())
             {
                 datalist.Add(

@@ -86,8 +86,22 @@ public class DashboardController(IKpiRegistry registry, IHubContext<DashboardHub
     {
         lock (kpiData)
         {
-            BindProperties(kpiData, sharedQuery, instanceQuery);
-            return kpiData.GetData();
+            // The instance is shared: its settings are put back after each use, so a setting that a
+            // request leaves out keeps its default, not another request's value.
+            var settings = kpiData.GetType().GetProperties().Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0)
+                .Select(p => (Property: p, Value: p.GetValue(kpiData))).ToList();
+            try
+            {
+                BindProperties(kpiData, sharedQuery, instanceQuery);
+                return kpiData.GetData();
+            }
+            finally
+            {
+                foreach (var (property, value) in settings)
+                {
+                    property.SetValue(kpiData, value);
+                }
+            }
         }
     }
 
