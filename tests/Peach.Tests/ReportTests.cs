@@ -142,6 +142,6 @@ public class ReportTests : IAsyncLifetime
         Assert.Equal("reader,admin", Users(await admin.GetStringAsync($"/Reports/HtmlReport?FromDate={today}&ToDate={today}&orderProperty=Name&orderType=2")));
         // A row whose column is empty sorts before the others.
         var rows = new[] { "b", null, "a", "c" }.Select(n => new Peach.Core.Views.Reports.LoginAuditReportModel { Name = n! }).ToList();
-        Assert.Equal(new[] { null, "a", "b", "c" }, Peach.Core.Controllers.Test.SortList(rows, "Name", true).Select(r => r.Name));
+        Assert.Equal(new[] { null, "a", "b", "c" }, Peach.Core.Controllers.ListSortExtensions.SortList(rows, "Name", true).Select(r => r.Name));
     }
 }

@@ -704,10 +704,10 @@ public class ReportsController : Controller
                 case "-1":
                     break;
                 case "1":
-                    items = Test.SortList(itemAsEnum.ToList(), orderProperty, true);
+                    items = ListSortExtensions.SortList(itemAsEnum.ToList(), orderProperty, true);
                     break;
                 case "2":
-                    items = Test.SortList(itemAsEnum.ToList(), orderProperty, false);
+                    items = ListSortExtensions.SortList(itemAsEnum.ToList(), orderProperty, false);
                     break;
             }
         }

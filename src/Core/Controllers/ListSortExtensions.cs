@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Linq;
 
 namespace Peach.Core.Controllers;
-public static class Test
+public static class ListSortExtensions
 {
     public static List<T> SortList<T>(this List<T> dataSource, string fieldName, bool asc)
     {
@@ -37,13 +37,13 @@ public static class Test
             }
             if (!(x is IComparable))
             {
-                return (0);
+                return 0;
             }
-            return (((IComparable)x).CompareTo(y));
+            return ((IComparable)x).CompareTo(y);
         };
         //sort方法进行排序，其实就是给定他规则，让他自己排自己的
         dataSource.Sort(comparison);
         // The same list is sorted in place and returned.
-        return (dataSource);
+        return dataSource;
     }
 }
