@@ -24,13 +24,13 @@ namespace Peach.Core.Views.Reports
         private readonly IHttpContextAccessor _httpContextAccessor;
         private IPeachCoreDBContext context { get; set; }
         public LoginAuditReport(
-            IPeachCoreDBContext _ndcountcontext,
+            IPeachCoreDBContext dbContext,
             IWebHostEnvironment webHostEnvironment,
             
             IHttpContextAccessor httpContextAccessor
             )
         {
-            context = _ndcountcontext;
+            context = dbContext;
             _httpContextAccessor = httpContextAccessor;
             ReportName = "LoginAuditReport";
             ReportTitle = "Login Audit Report";
@@ -47,7 +47,7 @@ namespace Peach.Core.Views.Reports
             foreach (var datum in
                     context.AuditTrails.Where(x=>x.CompanyID == UserAuthExtentions.CompanyID(_httpContextAccessor.HttpContext.User) && x.Page== "Login")
                     .Where(x => x.CreatedDate > FromDate && x.CreatedDate < ToDate.AddDays(1))
-                    .ToArray().GroupBy(x => x.Message).ToArray().ToList())
+                    .ToArray().GroupBy(x => x.Message))
             {
                 datalist.Add(
                     new LoginAuditReportModel()
