@@ -61,10 +61,10 @@ public class ReportsController : Controller
             {
                 try
                 {
-                    var report = item.GetTypes().Where(x => typeof(PeachReporting.Core.ReportData).IsAssignableFrom(x) && x.IsInterface == false && x.IsAbstract == false).ToList();
-                    if (report.Any())
+                    var types = item.GetTypes().Where(x => typeof(PeachReporting.Core.ReportData).IsAssignableFrom(x) && x.IsInterface == false && x.IsAbstract == false).ToList();
+                    if (types.Any())
                     {
-                        tempReports.AddRange(report);
+                        tempReports.AddRange(types);
                     }
                 }
                 catch (Exception ex)
@@ -76,11 +76,11 @@ public class ReportsController : Controller
             // find if we have an exclusion file.
             if (System.IO.File.Exists(excludeManifestPath))
             {
-                var excluderep = System.IO.File.ReadAllLines(excludeManifestPath);
-                for (int i = 0; i < excluderep.Length; i++)
+                var excludedReports = System.IO.File.ReadAllLines(excludeManifestPath);
+                for (int i = 0; i < excludedReports.Length; i++)
                 {
-                    var category = excluderep[i];
-                    var item = tempReports.FirstOrDefault(x => x.FullName == category);
+                    var excludedName = excludedReports[i];
+                    var item = tempReports.FirstOrDefault(x => x.FullName == excludedName);
                     tempReports.Remove(item);
                 }
             }
@@ -93,12 +93,12 @@ public class ReportsController : Controller
 
                 var viewname = report.ReportName + ".cshtml";
 
-                var vifilebody = report.GetType().Assembly.GetManifestResourceNames().FirstOrDefault(x => x.Contains(viewname));
-                if (vifilebody != null)
+                var viewResource = report.GetType().Assembly.GetManifestResourceNames().FirstOrDefault(x => x.Contains(viewname));
+                if (viewResource != null)
                 {
-                    using var viewReader = new System.IO.StreamReader(report.GetType().Assembly.GetManifestResourceStream(vifilebody));
-                    var resourceStream = viewReader.ReadToEnd();
-                    System.IO.File.WriteAllText(_webHostEnvironment.ContentRootPath + "/Views/Reports/" + viewname, resourceStream);
+                    using var viewReader = new System.IO.StreamReader(report.GetType().Assembly.GetManifestResourceStream(viewResource));
+                    var viewBody = viewReader.ReadToEnd();
+                    System.IO.File.WriteAllText(_webHostEnvironment.ContentRootPath + "/Views/Reports/" + viewname, viewBody);
                 }
             }
         }
@@ -160,16 +160,16 @@ public class ReportsController : Controller
 
     private PeachReporting.Core.Report[] AllowedReports()
     {
-        List<Type> tempReports = new List<Type>();
+        List<Type> accessProviderTypes = new List<Type>();
 
         foreach (var item in AppDomain.CurrentDomain.GetAssemblies())
         {
             try
             {
-                var report = item.GetTypes().Where(x => typeof(Peach.Reporting.Framework.Models.IReportAccessProvider).IsAssignableFrom(x) && x.IsInterface == false && x.IsAbstract == false).ToList();
-                if (report.Any())
+                var providers = item.GetTypes().Where(x => typeof(Peach.Reporting.Framework.Models.IReportAccessProvider).IsAssignableFrom(x) && x.IsInterface == false && x.IsAbstract == false).ToList();
+                if (providers.Any())
                 {
-                    tempReports.AddRange(report);
+                    accessProviderTypes.AddRange(providers);
                 }
             }
             catch (Exception ex)
@@ -179,10 +179,10 @@ public class ReportsController : Controller
 
         var allowedReports = Reports.Where(HoldsRights).ToArray();
 
-        foreach (var item in tempReports)
+        foreach (var item in accessProviderTypes)
         {
-            var update = (Peach.Reporting.Framework.Models.IReportAccessProvider)ActivatorUtilities.CreateInstance(_serviceProvider, item);
-            allowedReports = update.Validate(allowedReports);
+            var provider = (Peach.Reporting.Framework.Models.IReportAccessProvider)ActivatorUtilities.CreateInstance(_serviceProvider, item);
+            allowedReports = provider.Validate(allowedReports);
         }
 
         return allowedReports;
@@ -232,17 +232,17 @@ public class ReportsController : Controller
         return View();
     }
 
-    private PeachReporting.Core.ReportData GetReport(string asemblyName)
+    private PeachReporting.Core.ReportData GetReport(string assemblyName)
     {
-        var aseembly = Reports.FirstOrDefault(x => x.AssemblyName == asemblyName);
-        if (aseembly != null)
+        var report = Reports.FirstOrDefault(x => x.AssemblyName == assemblyName);
+        if (report != null)
         {
             // lets just check they have rights to view it. Just because the urk is known, doesnt mean they should have access.
-            if (!AllowedReports().Any(x => x.AssemblyName == aseembly.AssemblyName))
+            if (!AllowedReports().Any(x => x.AssemblyName == report.AssemblyName))
             {
                 throw new ReportAccessDeniedException();
             }
-            var modclass = (PeachReporting.Core.ReportData)ActivatorUtilities.CreateInstance(_serviceProvider, aseembly.type);
+            var modclass = (PeachReporting.Core.ReportData)ActivatorUtilities.CreateInstance(_serviceProvider, report.type);
             return modclass;
         }
         return null;
@@ -252,14 +252,13 @@ public class ReportsController : Controller
     public JsonResult GetDynamicData(string FieldName, string Value)
     {
         // Get the Filters from Session as they need to combine.
-        var Filters = new Dictionary<string, string>(); ;
-        Filters = JsonConvert.DeserializeObject<Dictionary<string, string>>(httpContextAccessor.HttpContext.Session.GetString("ReportFilters") ?? "{}");
+        var Filters = JsonConvert.DeserializeObject<Dictionary<string, string>>(httpContextAccessor.HttpContext.Session.GetString("ReportFilters") ?? "{}");
 
         Filters[FieldName] = Value;
         httpContextAccessor.HttpContext.Session.SetString("ReportFilters", JsonConvert.SerializeObject(Filters));
 
-        var meassemblyName = HttpContext.Session.GetString("ReportDataType");
-        var modclass = GetReport(meassemblyName);
+        var assemblyName = HttpContext.Session.GetString("ReportDataType");
+        var modclass = GetReport(assemblyName);
 
         var properties = modclass.GetType().GetProperties();
         foreach (var item in properties.ToArray())
@@ -271,8 +270,7 @@ public class ReportsController : Controller
         }
 
 
-        var test = modclass.GetDynamicData(FieldName, Value);
-        return Json(test);
+        return Json(modclass.GetDynamicData(FieldName, Value));
     }
 
     [HttpGetAttribute]
@@ -286,8 +284,8 @@ public class ReportsController : Controller
     {
         // Set the response headers for an Excel file
         Response.Headers.Add("Content-type", "application/vnd.ms-excel");
-        var modclass = _processData(Request, out PeachReporting.Core.ReportData modclassTemp, out List<string> Filters);
-        var ReportInnerHtml = ViewToString("Reports/" + modclassTemp.ReportName, modclass, true);
+        var modclass = _processData(Request, out PeachReporting.Core.ReportData report, out List<string> Filters);
+        var ReportInnerHtml = ViewToString("Reports/" + report.ReportName, modclass, true);
         // Parse the HTML using HtmlAgilityPack
         var htmlDoc = new HtmlDocument();
         htmlDoc.LoadHtml(ReportInnerHtml);
@@ -298,7 +296,7 @@ public class ReportsController : Controller
 
         // Create a worksheet and start adding elements to it
         var Worksheet = ExcelReport.Workbook.Worksheets.Add("Page 1");
-        Worksheet.Cells[1, 1].Value = modclassTemp.ReportTitle;
+        Worksheet.Cells[1, 1].Value = report.ReportTitle;
         using (ExcelRange r = Worksheet.Cells["A1:C1"]) { r.Merge = true; }
         Worksheet.Cells[1, 1].Style.Font.Size = 16;
         Worksheet.Cells[1, 7].Value = "Filters";
@@ -379,49 +377,48 @@ public class ReportsController : Controller
         var ms = new MemoryStream();
         ExcelReport.SaveAs(ms);
         // Return Excel file.
-        return File(ms.ToArray(), "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", modclassTemp.ReportTitle.Replace(" ", "") + ".xlsx");
+        return File(ms.ToArray(), "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", report.ReportTitle.Replace(" ", "") + ".xlsx");
     }
 
     [HttpGetAttribute]
     public async Task<ActionResult> HtmlReport(string ReportName)
     {
-        dynamic modclass = _processData(Request, out PeachReporting.Core.ReportData modclasstemp, out List<string> Filters);
-        return PartialView(modclasstemp.ReportName, modclass);
+        dynamic modclass = _processData(Request, out PeachReporting.Core.ReportData report, out List<string> Filters);
+        return PartialView(report.ReportName, modclass);
     }
 
     [HttpGetAttribute]
     public async Task<ActionResult> DisplayReport(string ReportName)
     {
-        dynamic modclass = _processData(Request, out PeachReporting.Core.ReportData modclasstemp, out List<string> Filters);
-        PeachReporting.Core.ReportHeaderModel rho = new PeachReporting.Core.ReportHeaderModel
+        dynamic modclass = _processData(Request, out PeachReporting.Core.ReportData report, out List<string> Filters);
+        PeachReporting.Core.ReportHeaderModel headerModel = new PeachReporting.Core.ReportHeaderModel
         {
-            ReportName = modclasstemp.ReportTitle,
+            ReportName = report.ReportTitle,
             FilterData = JsonConvert.SerializeObject(Filters)
         };
         string paramsheader = "";
         if (Request.Host.Port == null)
         {
-            paramsheader = "--header-html \"" + Request.Scheme + "://127.0.0.1" + Url.Action("ReportHeader", rho) + "\"";
+            paramsheader = "--header-html \"" + Request.Scheme + "://127.0.0.1" + Url.Action("ReportHeader", headerModel) + "\"";
         }
         else
         {
-            paramsheader = "--header-html \"" + Request.Scheme + "://127.0.0.1:" + Request.Host.Port + Url.Action("ReportHeader", rho) + "\"";
+            paramsheader = "--header-html \"" + Request.Scheme + "://127.0.0.1:" + Request.Host.Port + Url.Action("ReportHeader", headerModel) + "\"";
         }
 
         System.Console.WriteLine(paramsheader);
         Response.Headers.Add("Content-Disposition", "inline; filename=report.pdf");
-        return View(modclasstemp.ReportName, modclass);
+        return View(report.ReportName, modclass);
     }
 
     [HttpGetAttribute]
     public async Task<string> PDFLink(string ReportName)
     {
         httpContextAccessor.HttpContext.Session.SetString("ReportDataType", ReportName);
-        dynamic modclass = _processData(Request, out PeachReporting.Core.ReportData modclassTemp, out List<string> Filters);
-        var modclass1 = modclassTemp;
+        dynamic modclass = _processData(Request, out PeachReporting.Core.ReportData report, out List<string> Filters);
         var model = new PeachReporting.Core.ReportHeaderModel
         {
-            ReportName = modclassTemp.ReportTitle,
+            ReportName = report.ReportTitle,
             FilterData = JsonConvert.SerializeObject(Filters.ToArray())
         };
         string? headerHtml = ViewToString("Reports/ReportHeader", model);
@@ -431,9 +428,9 @@ public class ReportsController : Controller
                   $"</div>";
 
         ViewData["IsPdf"] = true;
-        string? bodyHtml = ViewToString("Reports/" + modclass1.ReportName, modclass, true);
+        string? bodyHtml = ViewToString("Reports/" + report.ReportName, modclass, true);
 
-        var pdfBytes = await RenderPdf(bodyHtml, headerHtml, footerHtml, modclass1._Orientation);
+        var pdfBytes = await RenderPdf(bodyHtml, headerHtml, footerHtml, report._Orientation);
 
         // Unique temp file path
         var fileName = Guid.NewGuid().ToString() + ".pdf";
@@ -457,12 +454,10 @@ public class ReportsController : Controller
     public async Task<FileContentResult> PDFFile(string ReportName)
     {
         httpContextAccessor.HttpContext.Session.SetString("ReportDataType", ReportName);
-        dynamic? modclass;
-        modclass = _processData(Request, out PeachReporting.Core.ReportData modclasstemp, out List<string> Filters);
-        var modclass1 = modclasstemp;
+        dynamic? modclass = _processData(Request, out PeachReporting.Core.ReportData report, out List<string> Filters);
         var model = new PeachReporting.Core.ReportHeaderModel
         {
-            ReportName = modclasstemp.ReportTitle,
+            ReportName = report.ReportTitle,
             FilterData = JsonConvert.SerializeObject(Filters.ToArray())
         };
         string? headerHtml = ViewToString("Reports/ReportHeader", model);
@@ -472,12 +467,12 @@ public class ReportsController : Controller
                   $"</div>";
 
         ViewData["IsPdf"] = true;
-        string? bodyHtml = ViewToString("Reports/" + modclass1.ReportName, modclass, true);
+        string? bodyHtml = ViewToString("Reports/" + report.ReportName, modclass, true);
 
-        var pdfBytes = await RenderPdf(bodyHtml, headerHtml, footerHtml, modclass1._Orientation);
+        var pdfBytes = await RenderPdf(bodyHtml, headerHtml, footerHtml, report._Orientation);
 
 
-        return File(pdfBytes, "application/pdf", modclass1.ReportTitle + ".pdf");
+        return File(pdfBytes, "application/pdf", report.ReportTitle + ".pdf");
     }
 
     [HttpGetAttribute]
@@ -491,13 +486,11 @@ public class ReportsController : Controller
     public async Task<ActionResult> GetPDF()
     {
 
-        dynamic modclass = _processData(Request, out PeachReporting.Core.ReportData modclassTemp, out List<string> Filters);
-
-        var modclass1 = modclassTemp;
+        dynamic modclass = _processData(Request, out PeachReporting.Core.ReportData report, out List<string> Filters);
 
         var model = new PeachReporting.Core.ReportHeaderModel
         {
-            ReportName = modclassTemp.ReportTitle,
+            ReportName = report.ReportTitle,
             FilterData = JsonConvert.SerializeObject(Filters.ToArray()),
             CompanyId = UserAuthExtentions.CompanyID(this.User).ToString()
         };
@@ -508,9 +501,9 @@ public class ReportsController : Controller
                   $"</div>";
 
         ViewData["IsPdf"] = true;
-        string? bodyHtml = ViewToString("Reports/" + modclass1.ReportName, modclass, true);
+        string? bodyHtml = ViewToString("Reports/" + report.ReportName, modclass, true);
 
-        var pdfBytes = await RenderPdf(bodyHtml, headerHtml, footerHtml, modclass1._Orientation);
+        var pdfBytes = await RenderPdf(bodyHtml, headerHtml, footerHtml, report._Orientation);
 
         return File(pdfBytes, "application/pdf");
     }
@@ -592,10 +585,10 @@ public class ReportsController : Controller
         {
             var intArray = val.Select(s => (int)decimal.Parse(s, CultureInfo.InvariantCulture)).ToArray();
             item.SetValue(modclass, intArray);
-            var data1 = modclass.GetTextFromValue(item.Name);
-            if (!string.IsNullOrEmpty(data1))
+            var text = modclass.GetTextFromValue(item.Name);
+            if (!string.IsNullOrEmpty(text))
             {
-                return " : " + (data1);
+                return " : " + text;
             }
         }
         else
@@ -607,8 +600,8 @@ public class ReportsController : Controller
             }
             if ((item.PropertyType == typeof(int?)) || (item.PropertyType == typeof(int)) || (item.PropertyType == typeof(long)))
             {
-                decimal test = decimal.Parse(val.FirstOrDefault(), CultureInfo.InvariantCulture);
-                item.SetValue(modclass, Convert.ChangeType(test, item.PropertyType == typeof(int?) ? typeof(int) : item.PropertyType));
+                decimal number = decimal.Parse(val.FirstOrDefault(), CultureInfo.InvariantCulture);
+                item.SetValue(modclass, Convert.ChangeType(number, item.PropertyType == typeof(int?) ? typeof(int) : item.PropertyType));
                 if ((item.GetCustomAttributes(typeof(PeachReporting.Core.DropdownAttribute), false).OfType<PeachReporting.Core.DropdownAttribute>().FirstOrDefault() != null))
                 {
                     return " : " + modclass.GetTextFromValue(item.Name);
@@ -665,8 +658,8 @@ public class ReportsController : Controller
         var orderProperty = Request.Query["orderProperty"].FirstOrDefault();
         var orderType = Request.Query["orderType"].FirstOrDefault();
 
-        var meassemblyName = httpContextAccessor.HttpContext.Session.GetString("ReportDataType");
-        modclass = GetReport(meassemblyName);
+        var assemblyName = httpContextAccessor.HttpContext.Session.GetString("ReportDataType");
+        modclass = GetReport(assemblyName);
 
         Filters = new List<string>();
 
@@ -684,10 +677,10 @@ public class ReportsController : Controller
                     fill = new(fill.FirstOrDefault().Split(','));
                 }
 
-                var item1 = set(item, ref modclass, fill);
+                var filterText = set(item, ref modclass, fill);
                 if (!string.IsNullOrEmpty(DisplayName))
                 {
-                    Filters.Add(DisplayName + item1);
+                    Filters.Add(DisplayName + filterText);
                 }
             }
         }
@@ -712,8 +705,8 @@ public class ReportsController : Controller
             }
         }
 
-        var type2 = type.GetGenericArguments()[0]; // Use this when its not a list we are getting back.
-        items = typeof(Enumerable).GetMethod("Cast").MakeGenericMethod(type2).Invoke(null, new object[] { items });
+        var rowType = type.GetGenericArguments()[0]; // Use this when its not a list we are getting back.
+        items = typeof(Enumerable).GetMethod("Cast").MakeGenericMethod(rowType).Invoke(null, new object[] { items });
         ViewData["ReportName"] = modclass.ReportName;
         ViewData["IsPdf"] = true;
         return items;
