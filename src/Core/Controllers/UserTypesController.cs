@@ -51,14 +51,14 @@ namespace Peach.Core.Controllers
                 catch { }
             }
             var flatList = allAvailablePermissions
-                .Where(x => x.ClaimExpression is null || User.FindFirst(x.ClaimExpression!.Value.Key.ToString())?.Value == x.ClaimExpression.Value.Value.ToString())
+                .Where(x => x.ClaimExpression is null || User.FindFirst(x.ClaimExpression!.Value.Key)?.Value == x.ClaimExpression.Value.Value)
                 .Select(p =>
                 {
                     
                     var parts = p.Key.Split('.');
                     string module = parts.Length >= 2 ? parts[1] : "General";
                     string entity = parts.Length >= 3 ? parts[2] : p.Name;
-                    string actionLabel = System.Text.RegularExpressions.Regex.Replace(entity, @"(\B[A-Z])", " $1").ToString();
+                    string actionLabel = System.Text.RegularExpressions.Regex.Replace(entity, @"(\B[A-Z])", " $1");
                     return new
                     {
                         ModuleName = p.Group,
@@ -112,7 +112,7 @@ namespace Peach.Core.Controllers
             _logger.Information($"initiated managing permissions for user type '{group.Name}' (ID: {userGroupId}).");
 
             var grantableKeys = new HashSet<string>(_discoveryService.GetAllPermissions()
-                .Where(x => x.ClaimExpression is null || User.FindFirst(x.ClaimExpression!.Value.Key.ToString())?.Value == x.ClaimExpression.Value.Value.ToString())
+                .Where(x => x.ClaimExpression is null || User.FindFirst(x.ClaimExpression!.Value.Key)?.Value == x.ClaimExpression.Value.Value)
                 .Select(x => x.Key));
             var acceptedKeys = selectedKeys?.Where(k => k != null && grantableKeys.Contains(k)).ToList();
 
@@ -141,7 +141,7 @@ namespace Peach.Core.Controllers
             model.AccessRight = "[]";
             model.DefaultDashboardTemplate = "";
             model.CompanyID = this.User.CompanyID();
-            var validation = _context.UserTypes.Validate(model!);
+            var validation = _context.UserTypes.Validate(model);
             this.ModelState.Clear();
             foreach (var entry in validation)
             {
@@ -149,7 +149,7 @@ namespace Peach.Core.Controllers
             }
             if (this.ModelState.IsValid)
             {
-                _context.UserTypes.Add(model!);
+                _context.UserTypes.Add(model);
                 _logger.Information($"User type '{model.Name}' (ID: {model.ID}) created successfully.");
                 return RedirectToAction(nameof(Index));
             }
@@ -173,7 +173,7 @@ namespace Peach.Core.Controllers
             model.CompanyID = companyId;
             // The permissions change only on the permissions screen, which saves grantable keys alone.
             model.AccessRight = _context.UserTypes.Get(model.ID).AccessRight;
-            var validation = _context.UserTypes.Validate(model!);
+            var validation = _context.UserTypes.Validate(model);
             this.ModelState.Clear();
             foreach (var entry in validation)
             {
@@ -181,7 +181,7 @@ namespace Peach.Core.Controllers
             }
             if (this.ModelState.IsValid)
             {
-                _context.UserTypes.Update(model!);
+                _context.UserTypes.Update(model);
                 _logger.Information($"User type '{model.Name}' (ID: {model.ID}) updated successfully.");
                 _permissionService.InvalidateGroup(model.ID);
                 return RedirectToAction(nameof(Index));
