@@ -22,13 +22,13 @@ namespace Peach.Core
         {
             // Use input string to calculate MD5 hash
             var sb = new StringBuilder();
-            System.Security.Cryptography.MD5CryptoServiceProvider x = new
+            System.Security.Cryptography.MD5CryptoServiceProvider md5 = new
             System.Security.Cryptography.MD5CryptoServiceProvider();
-            byte[] bs = x.ComputeHash(new
+            byte[] hash = md5.ComputeHash(new
             System.Text.UTF8Encoding().GetBytes(input));
-            for (int i = 0; i < bs.Length; i++)
+            for (int i = 0; i < hash.Length; i++)
             {
-                sb.Append(bs[i].ToString("x2"));
+                sb.Append(hash[i].ToString("x2"));
             }
             return sb.ToString();
         }
