@@ -31,7 +31,7 @@ namespace Peach.Core.Services
     {
         private readonly IPeachCoreDBContext _context;
         private readonly IServiceProvider _serviceProvider;
-        private readonly PermissionDiscoveryService _permissionService;
+        private readonly PermissionDiscoveryService _discoveryService;
         private readonly IConfiguration _configurationManager;
 
         /// <summary>
@@ -43,26 +43,26 @@ namespace Peach.Core.Services
         /// Registering a type twice under one name lists it twice; entity types are de-duplicated
         /// later with Distinct. Always returns true.
         /// </summary>
-        public static bool RegisterForDeployent(string schema, Type instance)
+        public static bool RegisterForDeployent(string connectionName, Type contextType)
         {
-            if (!DeploymentLinks.ContainsKey(schema))
+            if (!DeploymentLinks.ContainsKey(connectionName))
             {
-                DeploymentLinks.Add(schema, new List<Type>());
+                DeploymentLinks.Add(connectionName, new List<Type>());
             }
 
-            DeploymentLinks[schema].Add(instance);
+            DeploymentLinks[connectionName].Add(contextType);
             return true;
         }
 
         public SystemEnrollmentService(
             IPeachCoreDBContext context,
             IServiceProvider serviceProvider,
-            PermissionDiscoveryService permissionService,
+            PermissionDiscoveryService discoveryService,
             IConfiguration configurationManager)
         {
             _context = context;
             _serviceProvider = serviceProvider;
-            _permissionService = permissionService;
+            _discoveryService = discoveryService;
             _configurationManager = configurationManager;
         }
 
@@ -335,7 +335,7 @@ namespace Peach.Core.Services
                         Force2FA = true
                     };
 
-                    List<PermissionItem> allPerms = _permissionService.GetAllPermissions();
+                    List<PermissionItem> allPerms = _discoveryService.GetAllPermissions();
                     var permKeys = new List<string>();
                     // Permissions that carry a Warning are left out of the administrator's rights.
                     // The keys are stored as a JSON array of strings.
