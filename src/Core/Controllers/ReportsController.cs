@@ -265,7 +265,7 @@ public class ReportsController : Controller
         {
             if (Filters.ContainsKey(item.Name))
             {
-                _ = set(item, ref modclass, new(Filters[item.Name].Split(',')));
+                _ = SetFilter(item, ref modclass, new(Filters[item.Name].Split(',')));
             }
         }
 
@@ -579,7 +579,7 @@ public class ReportsController : Controller
         return View();
     }
 
-    private string set(PropertyInfo item, ref PeachReporting.Core.ReportData modclass, StringValues val)
+    private string SetFilter(PropertyInfo item, ref PeachReporting.Core.ReportData modclass, StringValues val)
     {
         if ((item.GetCustomAttributes(typeof(PeachReporting.Core.DropdownAttribute), false).OfType<PeachReporting.Core.DropdownAttribute>().FirstOrDefault() != null) && item.PropertyType.ToString().Contains("[]"))
         {
@@ -677,7 +677,7 @@ public class ReportsController : Controller
                     fill = new(fill.FirstOrDefault().Split(','));
                 }
 
-                var filterText = set(item, ref modclass, fill);
+                var filterText = SetFilter(item, ref modclass, fill);
                 if (!string.IsNullOrEmpty(DisplayName))
                 {
                     Filters.Add(DisplayName + filterText);
