@@ -108,9 +108,9 @@ namespace Peach.Core.Controllers
             }
             Company model = obj.ToObject<Company>();
             _logger.Information($"initiated editing of company '{model.Name}' (ID: {model.ID}).");
-            var dictionary = Context.Companies.Validate(model);
+            var errors = Context.Companies.Validate(model);
             ModelState.Clear();
-            foreach (var (key, errorMessage) in dictionary)
+            foreach (var (key, errorMessage) in errors)
             {
                 ModelState.AddModelError(key, errorMessage);
             }
