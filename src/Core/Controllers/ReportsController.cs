@@ -242,8 +242,7 @@ public class ReportsController : Controller
             {
                 throw new ReportAccessDeniedException();
             }
-            var modclass = (PeachReporting.Core.ReportData)ActivatorUtilities.CreateInstance(_serviceProvider, report.type);
-            return modclass;
+            return (PeachReporting.Core.ReportData)ActivatorUtilities.CreateInstance(_serviceProvider, report.type);
         }
         return null;
     }
@@ -258,19 +257,19 @@ public class ReportsController : Controller
         httpContextAccessor.HttpContext.Session.SetString("ReportFilters", JsonConvert.SerializeObject(Filters));
 
         var assemblyName = HttpContext.Session.GetString("ReportDataType");
-        var modclass = GetReport(assemblyName);
+        var report = GetReport(assemblyName);
 
-        var properties = modclass.GetType().GetProperties();
+        var properties = report.GetType().GetProperties();
         foreach (var item in properties.ToArray())
         {
             if (Filters.ContainsKey(item.Name))
             {
-                _ = SetFilter(item, ref modclass, new(Filters[item.Name].Split(',')));
+                _ = SetFilter(item, ref report, new(Filters[item.Name].Split(',')));
             }
         }
 
 
-        return Json(modclass.GetDynamicData(FieldName, Value));
+        return Json(report.GetDynamicData(FieldName, Value));
     }
 
     [HttpGetAttribute]
@@ -579,13 +578,13 @@ public class ReportsController : Controller
         return View();
     }
 
-    private string SetFilter(PropertyInfo item, ref PeachReporting.Core.ReportData modclass, StringValues val)
+    private string SetFilter(PropertyInfo item, ref PeachReporting.Core.ReportData report, StringValues val)
     {
         if ((item.GetCustomAttributes(typeof(PeachReporting.Core.DropdownAttribute), false).OfType<PeachReporting.Core.DropdownAttribute>().FirstOrDefault() != null) && item.PropertyType.ToString().Contains("[]"))
         {
             var intArray = val.Select(s => (int)decimal.Parse(s, CultureInfo.InvariantCulture)).ToArray();
-            item.SetValue(modclass, intArray);
-            var text = modclass.GetTextFromValue(item.Name);
+            item.SetValue(report, intArray);
+            var text = report.GetTextFromValue(item.Name);
             if (!string.IsNullOrEmpty(text))
             {
                 return " : " + text;
@@ -595,75 +594,75 @@ public class ReportsController : Controller
         {
             if (item.PropertyType == typeof(DateTime))
             {
-                item.SetValue(modclass, DateTime.Parse(val.FirstOrDefault()));
-                return " : " + ((DateTime)item.GetValue(modclass, null)).ToString("yyyy/MM/dd");
+                item.SetValue(report, DateTime.Parse(val.FirstOrDefault()));
+                return " : " + ((DateTime)item.GetValue(report, null)).ToString("yyyy/MM/dd");
             }
             if ((item.PropertyType == typeof(int?)) || (item.PropertyType == typeof(int)) || (item.PropertyType == typeof(long)))
             {
                 decimal number = decimal.Parse(val.FirstOrDefault(), CultureInfo.InvariantCulture);
-                item.SetValue(modclass, Convert.ChangeType(number, item.PropertyType == typeof(int?) ? typeof(int) : item.PropertyType));
+                item.SetValue(report, Convert.ChangeType(number, item.PropertyType == typeof(int?) ? typeof(int) : item.PropertyType));
                 if ((item.GetCustomAttributes(typeof(PeachReporting.Core.DropdownAttribute), false).OfType<PeachReporting.Core.DropdownAttribute>().FirstOrDefault() != null))
                 {
-                    return " : " + modclass.GetTextFromValue(item.Name);
+                    return " : " + report.GetTextFromValue(item.Name);
                 }
                 else
                 {
-                    return " : " + item.GetValue(modclass, null)?.ToString();
+                    return " : " + item.GetValue(report, null)?.ToString();
                 }
             }
             if (item.PropertyType == typeof(string))
             {
-                item.SetValue(modclass, val.FirstOrDefault());
+                item.SetValue(report, val.FirstOrDefault());
                 if ((item.GetCustomAttributes(typeof(PeachReporting.Core.DropdownAttribute), false).OfType<PeachReporting.Core.DropdownAttribute>().FirstOrDefault() != null))
                 {
-                    return " : " + modclass.GetTextFromValue(item.Name);
+                    return " : " + report.GetTextFromValue(item.Name);
                 }
                 else
                 {
-                    return " : " + item.GetValue(modclass, null)?.ToString();
+                    return " : " + item.GetValue(report, null)?.ToString();
                 }
             }
             if ((item.PropertyType == typeof(Guid)) || (item.PropertyType == typeof(Guid?)))
             {
-                item.SetValue(modclass, Guid.Parse(val.FirstOrDefault()));
-                return " : " + item.GetValue(modclass, null)?.ToString();
+                item.SetValue(report, Guid.Parse(val.FirstOrDefault()));
+                return " : " + item.GetValue(report, null)?.ToString();
             }
             if ((item.PropertyType == typeof(decimal)) || (item.PropertyType == typeof(decimal?)))
             {
-                item.SetValue(modclass, decimal.Parse(val.FirstOrDefault(), CultureInfo.InvariantCulture));
-                return " : " + item.GetValue(modclass, null)?.ToString();
+                item.SetValue(report, decimal.Parse(val.FirstOrDefault(), CultureInfo.InvariantCulture));
+                return " : " + item.GetValue(report, null)?.ToString();
             }
             if ((item.PropertyType == typeof(double)) || (item.PropertyType == typeof(double?)))
             {
-                item.SetValue(modclass, double.Parse(val.FirstOrDefault(), CultureInfo.InvariantCulture));
-                return " : " + item.GetValue(modclass, null)?.ToString();
+                item.SetValue(report, double.Parse(val.FirstOrDefault(), CultureInfo.InvariantCulture));
+                return " : " + item.GetValue(report, null)?.ToString();
             }
             if (item.PropertyType == typeof(bool))
             {
-                item.SetValue(modclass, ((val.FirstOrDefault() == "on") ? true : false));
+                item.SetValue(report, val.FirstOrDefault() == "on");
             }
             else
             {
                 // Other types (nullable dates and longs, enums) are converted from the text.
-                item.SetValue(modclass, item.PropertyType.IsAssignableFrom(typeof(string)) ? val.FirstOrDefault() : System.ComponentModel.TypeDescriptor.GetConverter(item.PropertyType).ConvertFromInvariantString(val.FirstOrDefault()));
-                return " : " + item.GetValue(modclass, null)?.ToString();
+                item.SetValue(report, item.PropertyType.IsAssignableFrom(typeof(string)) ? val.FirstOrDefault() : System.ComponentModel.TypeDescriptor.GetConverter(item.PropertyType).ConvertFromInvariantString(val.FirstOrDefault()));
+                return " : " + item.GetValue(report, null)?.ToString();
             }
         }
         return "";
     }
 
 
-    private dynamic _processData(HttpRequest Request, out PeachReporting.Core.ReportData modclass, out List<string> Filters)
+    private dynamic _processData(HttpRequest Request, out PeachReporting.Core.ReportData report, out List<string> Filters)
     {
         var orderProperty = Request.Query["orderProperty"].FirstOrDefault();
         var orderType = Request.Query["orderType"].FirstOrDefault();
 
         var assemblyName = httpContextAccessor.HttpContext.Session.GetString("ReportDataType");
-        modclass = GetReport(assemblyName);
+        report = GetReport(assemblyName);
 
         Filters = new List<string>();
 
-        var properties = modclass.GetType().GetProperties();
+        var properties = report.GetType().GetProperties();
         foreach (PropertyInfo item in properties.ToArray())
         {
             var fill = Request.Query[item.Name];
@@ -677,7 +676,7 @@ public class ReportsController : Controller
                     fill = new(fill.FirstOrDefault().Split(','));
                 }
 
-                var filterText = SetFilter(item, ref modclass, fill);
+                var filterText = SetFilter(item, ref report, fill);
                 if (!string.IsNullOrEmpty(DisplayName))
                 {
                     Filters.Add(DisplayName + filterText);
@@ -685,7 +684,7 @@ public class ReportsController : Controller
             }
         }
 
-        dynamic items = modclass.GetData();
+        dynamic items = report.GetData();
 
         var type = items.GetType();
         IEnumerable<dynamic> itemAsEnum = items;
@@ -707,7 +706,7 @@ public class ReportsController : Controller
 
         var rowType = type.GetGenericArguments()[0]; // Use this when its not a list we are getting back.
         items = typeof(Enumerable).GetMethod("Cast").MakeGenericMethod(rowType).Invoke(null, new object[] { items });
-        ViewData["ReportName"] = modclass.ReportName;
+        ViewData["ReportName"] = report.ReportName;
         ViewData["IsPdf"] = true;
         return items;
     }
